@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using Android.App;
+using Android.Content;
+using Android.Support.V4.App;
+using Android.Support.V4.Widget;
+using Android.Support.V7.Widget;
+using Android.Views;
+using Android.Widget;
+using Android.OS;
+using System.Threading.Tasks;
+
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+namespace ValraLor.Droid
+{
+	public class FragmentNotifications : Android.Support.V4.App.Fragment
+	{
+		private static ISharedPreferences prefs1;
+		private static Activity context;
+		private RecyclerView daList;
+		private static List<NotificationInfo> nots;
+		private SwipeRefreshLayout refresher;
+		private static string caria;
+		private AsyncExecutor executor;
+		private static FragmentNotifications myFragment;
+
+		public FragmentNotifications()
+		{
+
+		}
+		/// <summary>
+		/// Like the other fragments, arguments go into static fields shared by all instances, and
+		/// the fragment uses them when it builds its view.
+		/// </summary>
+		public static FragmentNotifications NewInstance(Activity context1, List<NotificationInfo> notides, string categs)
+		{
+			myFragment = new FragmentNotifications();
+			context = context1;
+			prefs1 = Android.App.Application.Context.GetSharedPreferences("draretordroid", FileCreationMode.Private);
+			nots = notides;
+			caria = categs;
+			return myFragment;
+		}
+		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+		{
+
+			var view = inflater.Inflate(Resource.Layout.list_notifications, null, false);
+
+			refresher = view.FindViewById<SwipeRefreshLayout>(Resource.Id.refresher);
+			daList = view.FindViewById<RecyclerView>(Resource.Id.daList);
+
+			LinearLayoutManager layoutManager = new LinearLayoutManager(context, LinearLayoutManager.Vertical, false);
+			daList.SetLayoutManager(layoutManager);
+			refresher.Refresh += HandleRefresh;
+
+			NotificationsAdapter adapter = new NotificationsAdapter(context, nots, caria);
+			daList.SetAdapter(adapter);
+
+			return view;
+
+
+		}
+		private void HandleRefresh(object sender, EventArgs e)
+		{
+			try
+			{
+				RefreshNotifications();
+
+				// RefreshNotifications is async void, so this runs before the download finishes
+				// and its exceptions are not caught here.
+				refresher.Refreshing = false;
+			}
+			catch (System.SystemException)
+			{
+				Toast.MakeText(context, Resource.String.SwipingSlowly, ToastLength.Short).Show();
+			}
+		}
+
+		private async void RefreshNotifications()
+		{
+			// myFragment is the instance most recently built by NewInstance, which may not be this
+			// one.
+			if (Utils.IsOnline(myFragment.Context))
+			{
+				// A new executor is created on every refresh.
+				this.executor = await AsyncExecutor.NewInstance();
+				var s = await this.executor.GetAllNotifications(prefs1.GetString("token", "dfgsd"));
+
+				if (!s.Equals("error"))
+				{
+					JObject j = JObject.Parse(s);
+					// The response holds the notifications as a JSON array under "rdata".
+					JArray notisSkatofasistas = JArray.Parse(j["rdata"].ToString());
+					await  Task.Run(() =>
+{
+	// The shared list is cleared and refilled on a worker thread while the adapter may still read
+	// it; NotifyDataSetChanged runs only after the task completes.
+	nots.Clear();
+	foreach (JToken noti in notisSkatofasistas)
+	{
+		NotificationInfo not = new NotificationInfo();
+		// has_read is numeric; only 1 means read, any other number means unread.
+		if (int.Parse(noti["has_read"].ToString()) == 1)
+		{
+			not.Read = true;
+		}
+		else
+		{
+			not.Read = false;
+		}
+		// pdate is expected as "yyyy-MM-dd time"; the date part is reversed to day-first, e.g.
+		// "2020-03-15 10:00" becomes "15-03-2020".
+		var pdate = noti["pdate"].ToString().Split(' ');
+		var pdateFirst = pdate[0];
+		var pdataBreak =  pdateFirst.Split('-');
+		not.Date = pdataBreak[2] + "-" + pdataBreak[1] + "-" + pdataBreak[0];
+		not.StoreName = noti["store_name"].ToString();
+		not.Id = int.Parse(noti["id"].ToString());
+		not.StoreId = int.Parse(noti["store_id"].ToString());
+		// The icon URL is the store images base plus the store id and "/icon.png".
+		not.StoreUrl = this.executor.GetStoreImagesUrl() + not.StoreId + "/icon.png";
+		not.Text = noti["msg"].ToString();
+		not.Type = int.Parse(noti["notification_type"].ToString());
+		nots.Add(not);
+
+	}
+});
+					this.daList.GetAdapter().NotifyDataSetChanged();
+
+				}
+				else
+				{
+					Toast.MakeText(context, Resource.String.NoConnection, ToastLength.Short).Show();
+				}
+			}
+		}
+	}
+}
