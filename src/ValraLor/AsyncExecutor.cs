@@ -29,6 +29,7 @@ namespace ValraLor
         private AsyncExecutor()
         {
             initializeUrl = "http://www.quaneno.example/gnw/services/mb.geturls.php";
+            initializeUrl = Environment.GetEnvironmentVariable("VALRALOR_URLS") ?? initializeUrl;
         }
 
         public static async Task<AsyncExecutor> NewInstance()
@@ -694,7 +695,6 @@ namespace ValraLor
 
                         ByteArrayContent fileContent = new ByteArrayContent(image);
                         fileContent.Headers.Add("Content-Type", "binary/octet-stream");
-                        fileContent.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
                         fileContent.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data")
                         {
                             Name = "file1",
@@ -852,7 +852,7 @@ namespace ValraLor
             }
             catch (Exception ex)
             {
-                result = string.Empty;
+                result = "error";
                 Console.WriteLine(string.Format("Exception at GetStores Service: {0}", ex.Message));
             }
             return result;
@@ -867,6 +867,9 @@ namespace ValraLor
         {
             return imagesOffersUrl;
         }
+
+        // The prizes are the offers' rewards, so their images lie under the offers address.
+        public string GetGiftsUrl() => GetCampaignImagesUrl();
 
         public string GetCategoryImagesUrl()
         {
