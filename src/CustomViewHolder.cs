@@ -61,7 +61,7 @@ namespace ValraLor.Droid
             intent.PutExtra("title", offer.Title);
             intent.PutExtra("date", offer.EndingDate);
             intent.PutExtra("description", offer.Description);
-            intent.PutExtra("url", offer.ImageUrl);
+            intent.PutExtra("url", offer.ImageURL);
             // The categories string is passed through unchanged so the next screen can rebuild its
             // list.
             intent.PutExtra("categories", caria);

@@ -284,7 +284,6 @@ namespace ValraLor.Droid
             };
 
             this.emailText = FindViewById<TextView>(Resource.Id.profile_user_email);
-            this.emailText.Text = "user@mail.example";
 
            
 
@@ -331,6 +330,39 @@ namespace ValraLor.Droid
                 // The executor is only created on this online path. Logout, the image URL and the
                 // upload all use it later, so they depend on the screen having been opened online.
                 executor = await AsyncExecutor.NewInstance();
+
+                //---------- Get User Info ---------//
+                // The names go into the hints, which save sends when a name field is left empty;
+                // cancel restores the *Server copies.
+                string user = await executor.GetProfileInfo(prefs1.GetString("token", "tokensjkdf"));
+                if (!user.Equals("error"))
+                {
+                    UserInfo info = new UserInfo();
+                    info.parse_user(JObject.Parse(user));
+                    name.Hint = nameServer = info.Uname;
+                    surname.Hint = surnameServer = info.Usurname;
+                    phoneText.Text = phoneServer = info.Utelephone;
+                    addressText.Text = addressServer = info.Uaddress;
+                    emailText.Text = info.Email;
+                    dateText.Text = dateServer = DateTime.Parse(info.Birthday).ToString("dd-MM-yyyy");
+                    profileImage.SetImageBitmap(await DownloadUserImage(info.Id + ""));
+                    // Filling the fields is no edit, so the menu is re-made with OK and cancel hidden.
+                    InvalidateOptionsMenu();
+                }
+
+                //---------- Get User Favorite Categories ---------//
+                string favCats = await executor.GetFavCats(prefs1.GetString("token", "tokensjkdf"));
+                if (!favCats.Equals("error"))
+                {
+                    foreach (JToken c in JObject.Parse(favCats)["categories"])
+                    {
+                        CategoryInfo category = new CategoryInfo();
+                        category.Code = (int)c["cat_id"];
+                        category.Name = c["cat_name"].ToString();
+                        category.Image = executor.GetCategoryImagesUrl() + "/" + category.Code + ".png";
+                        categoriesList.Add(category);
+                    }
+                }
 
                 //---------- Get User Favorite Stores ---------//
                 string parsed = await executor.GetFavStores(prefs1.GetString("token", "tokensjkdf"));

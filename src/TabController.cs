@@ -289,7 +289,7 @@ namespace ValraLor.Droid
                     await Task.Run(async () =>
                     {
                         //We parse the results
-                        JArray notifications = JArray.Parse(notides);
+                        JArray notifications = (JArray)JObject.Parse(notides)["rdata"];
                         JArray pending = JArray.Parse(responsePending);
                         JArray denied = JArray.Parse(responseDenied);
                         JArray received = JArray.Parse(responseWon);
@@ -306,10 +306,15 @@ namespace ValraLor.Droid
                         foreach (JToken s in notifications)
                         {
                             NotificationInfo xs = new NotificationInfo();
-                            xs.Description = s["n_description"].ToString();
-                            // Notification dates are turned into long display strings with the
-                            // current culture.
-                            xs.Date = DateTime.Parse(s["n_delivered"].ToString()).ToString("dddd, dd MMMM yyyy");
+                            xs.Id = int.Parse(s["id"].ToString());
+                            xs.StoreId = int.Parse(s["store_id"].ToString());
+                            xs.StoreName = s["store_name"].ToString();
+                            xs.StoreUrl = executor.GetStoreImagesUrl() + xs.StoreId + "/icon.png";
+                            xs.Text = s["msg"].ToString();
+                            // Dates are shown day first, as FragmentNotifications' refresh shows them.
+                            xs.Date = DateTime.Parse(s["pdate"].ToString()).ToString("dd-MM-yyyy");
+                            xs.Read = int.Parse(s["has_read"].ToString()) == 1;
+                            xs.Type = int.Parse(s["notification_type"].ToString());
                             nots.Add(xs);
                         }
 
@@ -384,6 +389,29 @@ namespace ValraLor.Droid
                         }
                     });
                 }
+
+                // Category ids are 1-based positions in this list, as RefreshStores reads them.
+                foreach (JToken c in JArray.Parse(categories))
+                {
+                    CategoryInfo ci = new CategoryInfo();
+                    ci.Code = int.Parse(c["cat_id"].ToString());
+                    ci.Name = c["cat_name"].ToString();
+                    ci.SetFav(int.Parse(c["cat_isfav"].ToString()));
+                    ci.Image = executor.GetCategoryImagesUrl() + "/" + ci.Code + ".png";
+                    cats.Add(ci);
+                }
+
+                // Search results and picked categories arrive as the stores extra; otherwise the
+                // stores near the device are loaded.
+                if (stores != null)
+                {
+                    ReadStores(stores);
+                }
+                else
+                {
+                    await RefreshStores();
+                }
+
                 // Reached even on a server error, so the dialog never stays open after a failed
                 // load.
                 progress.Dismiss();
@@ -863,6 +891,39 @@ namespace ValraLor.Droid
         }
 
         /// <summary>
+        /// Reads the stores, in the server's store form, into storares.
+        /// </summary>
+        /// <param name="stores">The stores, json array format.</param>
+        private void ReadStores(string stores)
+        {
+            JArray storesArray = JArray.Parse(stores);
+            foreach (JToken x in storesArray)
+            {
+                StoreInfo si = new StoreInfo();
+                si.Address = x["store_address"].ToString();
+                si.Code = int.Parse(x["store_id"].ToString());
+                si.Name = x["store_name"].ToString();
+                // The distance is parsed with the current culture while the
+                // coordinates below use en-GB, so the same text can read differently
+                // on a device whose culture uses a decimal comma. Format "#.##" turns
+                // 0.456 into ".46 Km" and 0 into " Km".
+                double km = double.Parse(x["store_distance"].ToString());
+                si.KmString = km.ToString("#.##") + " Km";
+                si.Lat = double.Parse(x["store_lat"].ToString(), CultureInfo.GetCultureInfo("en-GB"));
+                si.Lon = double.Parse(x["store_lon"].ToString(), CultureInfo.GetCultureInfo("en-GB"));
+                // Category ids from the server are taken as 1-based positions into
+                // cats, so id 3 maps to cats[2]; an id of 0 or above cats.Count
+                // throws, and cats must already be filled in the same order as the
+                // server ids.
+                si.Category = cats[int.Parse(x["store_cat_id"].ToString()) - 1].Name;
+                si.SetFav(int.Parse(x["store_isfav"].ToString()));
+                si.SetOpen(int.Parse(x["store_is_open"].ToString()));
+                si.ImageURL = executor.GetStoreImagesUrl() + si.Code + "/" + "icon.png";
+                storares.Add(si);
+            }
+        }
+
+        /// <summary>
         /// Refreshes the stores.
         /// </summary>
         /// <returns></returns>
@@ -904,31 +965,7 @@ namespace ValraLor.Droid
                         // Stores are cleared only after a good reply; on error the old list stays.
                         storares.Clear();
                         this.stores = results["stores"].ToString();
-                        JArray storesArray = JArray.Parse(this.stores);
-                        foreach (JToken x in storesArray)
-                        {
-                            StoreInfo si = new StoreInfo();
-                            si.Address = x["store_address"].ToString();
-                            si.Code = int.Parse(x["store_id"].ToString());
-                            si.Name = x["store_name"].ToString();
-                            // The distance is parsed with the current culture while the
-                            // coordinates below use en-GB, so the same text can read differently
-                            // on a device whose culture uses a decimal comma. Format "#.##" turns
-                            // 0.456 into ".46 Km" and 0 into " Km".
-                            double km = double.Parse(x["store_distance"].ToString());
-                            si.KmString = km.ToString("#.##") + " Km";
-                            si.Lat = double.Parse(x["store_lat"].ToString(), CultureInfo.GetCultureInfo("en-GB"));
-                            si.Lon = double.Parse(x["store_lon"].ToString(), CultureInfo.GetCultureInfo("en-GB"));
-                            // Category ids from the server are taken as 1-based positions into
-                            // cats, so id 3 maps to cats[2]; an id of 0 or above cats.Count
-                            // throws, and cats must already be filled in the same order as the
-                            // server ids.
-                            si.Category = cats[int.Parse(x["store_cat_id"].ToString()) - 1].Name;
-                            si.SetFav(int.Parse(x["store_isfav"].ToString()));
-                            si.SetOpen(int.Parse(x["store_is_open"].ToString()));
-                            si.ImageURL = executor.GetStoreImagesUrl() + si.Code + "/" + "icon.png";
-                            storares.Add(si);
-                        }
+                        ReadStores(this.stores);
                     }
                     else
                     {
