@@ -418,6 +418,8 @@ namespace ValraLor.Droid
                intent.PutExtra("ssid", storeList[int.Parse(aktonia3[0]) - 1].Ssid);
                intent.PutExtra("image", storeList[int.Parse(aktonia3[0]) - 1].ImageURL);
                intent.PutExtra("code", storeList[int.Parse(aktonia3[0]) - 1].Code);
+               intent.PutExtra("isOpen", storeList[int.Parse(aktonia3[0]) - 1].IsOpen);
+               intent.PutExtra("isFav", storeList[int.Parse(aktonia3[0]) - 1].IsFav);
                intent.PutExtra("category", storeList[int.Parse(aktonia3[0]) - 1].Category);
                intent.PutExtra("categories", caria);
 

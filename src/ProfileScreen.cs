@@ -344,7 +344,8 @@ namespace ValraLor.Droid
                     phoneText.Text = phoneServer = info.Utelephone;
                     addressText.Text = addressServer = info.Uaddress;
                     emailText.Text = info.Email;
-                    dateText.Text = dateServer = DateTime.Parse(info.Birthday).ToString("dd-MM-yyyy");
+                    // A new user has no birthday yet: the field stays empty.
+                    dateText.Text = dateServer = string.IsNullOrEmpty(info.Birthday) ? "" : DateTime.Parse(info.Birthday).ToString("dd-MM-yyyy");
                     profileImage.SetImageBitmap(await DownloadUserImage(info.Id + ""));
                     // Filling the fields is no edit, so the menu is re-made with OK and cancel hidden.
                     InvalidateOptionsMenu();

@@ -19,11 +19,9 @@ namespace ValraLor.Tests
 
         static Task<AsyncExecutor> Executor() => AsyncExecutor.NewInstance();
 
-        /// <summary>A new user, so a test's changes reach no other test.</summary>
         async Task<(string email, string token)> NewUser()
         {
-            string email = Guid.NewGuid().ToString("N") + "@mail.example";
-            Assert.Equal(1, (int)JObject.Parse(await (await Executor()).UserRegister(email, "pw1"))["rs"]);
+            string email = await server.NewUser();
             return (email, await server.Login(email, "pw1"));
         }
 

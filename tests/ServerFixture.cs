@@ -38,6 +38,14 @@ namespace ValraLor.Tests
         public string MailedCode(string email) =>
             Output.Split('\n').Last(l => l.StartsWith("mail to " + email + ":")).Split(' ').Last().Trim();
 
+        /// <summary>A new user with the password "pw1", so a test's changes reach no other test.</summary>
+        public async Task<string> NewUser()
+        {
+            string email = Guid.NewGuid().ToString("N") + "@mail.example";
+            Assert.Equal(1, (int)JObject.Parse(await (await AsyncExecutor.NewInstance()).UserRegister(email, "pw1"))["rs"]);
+            return email;
+        }
+
         public async Task<string> Login(string email = Anna, string pass = AnnaPass)
         {
             var executor = await AsyncExecutor.NewInstance();

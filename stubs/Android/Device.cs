@@ -63,9 +63,11 @@ namespace Android.Device
                 ShouldListenTo = s => s.Name == "System.Net.Http",
                 Sample = (ref System.Diagnostics.ActivityCreationOptions<System.Diagnostics.ActivityContext> o) => System.Diagnostics.ActivitySamplingResult.PropagationData,
                 ActivityStarted = a => Interlocked.Increment(ref http),
-                ActivityStopped = a => Interlocked.Decrement(ref http),
+                // The reply's body is read, and the await's continuation posted, after the request's end.
+                ActivityStopped = a => { lock (queue) lastTurn = Environment.TickCount64; Interlocked.Decrement(ref http); },
             };
             System.Diagnostics.ActivitySource.AddActivityListener(httpListener);
+            System.Net.Http.HttpClient.DefaultProxy = new NetProxy(System.Net.Http.HttpClient.DefaultProxy);
             ui = new Thread(Loop) { IsBackground = true, Name = "ui" };
             ui.Start();
         }
@@ -284,6 +286,18 @@ namespace Android.Device
             i.PutExtra("networkInfo", new Android.Net.NetworkInfo(Online));
             i.PutExtra("noConnectivity", !Online);
             return i;
+        }
+
+        // Set before the app's first request, as a handler reads the default proxy once: while the
+        // network is off every request goes to a dead loopback port and fails as it would offline.
+        sealed class NetProxy : System.Net.IWebProxy
+        {
+            static readonly Uri dead = new Uri("http://127.0.0.1:9");
+            readonly System.Net.IWebProxy prev;
+            internal NetProxy(System.Net.IWebProxy prev) { this.prev = prev; }
+            public System.Net.ICredentials Credentials { get => prev.Credentials; set => prev.Credentials = value; }
+            public Uri GetProxy(Uri u) => Current.Online ? prev.GetProxy(u) : dead;
+            public bool IsBypassed(Uri u) => Current.Online && prev.IsBypassed(u);
         }
 
         internal void SetOnline(bool on)
