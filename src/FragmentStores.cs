@@ -300,13 +300,14 @@ namespace ValraLor.Droid
                             temp.Code = int.Parse(o["store_id"].ToString());
                             temp.Name = o["store_name"].ToString();
                             // Numbers are parsed with en-GB so that "2.5" reads as 2.5 whatever
-                            // the device locale; "#.##" then gives "2.5 Km", and a distance below
-                            // 0.005 gives " Km" with no digits.
+                            // the device locale; "0.##" then gives "2.5 Km", and a distance below
+                            // 0.005 gives "0 Km".
                             double dist = double.Parse(o["store_distance"].ToString(), System.Globalization.CultureInfo.GetCultureInfo("en-GB"));
-                            temp.KmString = dist.ToString("#.##") + " Km";
+                            temp.KmString = dist.ToString("0.##") + " Km";
                             temp.Lat = double.Parse(o["store_lat"].ToString(), System.Globalization.CultureInfo.GetCultureInfo("en-GB"));
                             temp.Lon = double.Parse(o["store_lon"].ToString(), System.Globalization.CultureInfo.GetCultureInfo("en-GB"));
                             temp.CatId = int.Parse(o["store_cat_id"].ToString());
+                            temp.Category = JArray.Parse(caria)[temp.CatId - 1]["cat_name"].ToString();
                             // Image path is base URL, store code, then "/icon.png", e.g. code 12
                             // gives base + "12/icon.png".
                             temp.ImageURL = executor.GetStoreImagesUrl()+temp.Code+"/icon.png";

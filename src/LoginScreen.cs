@@ -40,6 +40,14 @@ namespace ValraLor.Droid
                 StartActivity(new Intent(this, typeof(ForgotScreen)));
                 Finish();
             };
+
+            // A kept session logs in at once, through the log-in path, with the kept e-mail and password.
+            if (prefs1.GetString("email", null) != null && prefs1.GetString("pass", null) != null)
+            {
+                email.Text = prefs1.GetString("email", null);
+                password.Text = prefs1.GetString("pass", null);
+                OnLogin(this, EventArgs.Empty);
+            }
         }
 
         /// <summary>
@@ -142,7 +150,7 @@ namespace ValraLor.Droid
             }
             else if (rs.Equals("-12"))
             {
-                Toast.MakeText(this, Resource.String.email, ToastLength.Short).Show();
+                Toast.MakeText(this, Resource.String.email_taken, ToastLength.Short).Show();
             }
             else
             {
@@ -161,6 +169,15 @@ namespace ValraLor.Droid
         {
             UnregisterReceiver(receiver);
             base.OnPause();
+        }
+
+        /// <summary>
+        /// The first screen of a logged-out user: back leaves the app, as the main screen's back does.
+        /// </summary>
+        public override void OnBackPressed()
+        {
+            Finish();
+            Java.Lang.JavaSystem.Exit(0);
         }
     }
 }

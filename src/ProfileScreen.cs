@@ -317,6 +317,8 @@ namespace ValraLor.Droid
              //---- Server Stuff ---//
             categoriesTotal = new List<CategoryInfo>();
 
+            // Made before the online check: log-out and the photo use it on a screen opened offline too.
+            executor = await AsyncExecutor.NewInstance();
             // When offline, no request is made and both lists stay empty, but the adapters are
             // still attached below.
             if (Utils.IsOnline(this))
@@ -326,10 +328,6 @@ namespace ValraLor.Droid
                 progressD.SetMessage(Application.Context.Resources.GetString(Resource.String.wait_message));
                 progressD.SetCancelable(false);
                 progressD.Show();
-
-                // The executor is only created on this online path. Logout, the image URL and the
-                // upload all use it later, so they depend on the screen having been opened online.
-                executor = await AsyncExecutor.NewInstance();
 
                 //---------- Get User Info ---------//
                 // The names go into the hints, which save sends when a name field is left empty;
@@ -948,13 +946,14 @@ namespace ValraLor.Droid
                         l = surname.Hint;
                     }
 
-                    // The date must be in dd-MM-yyyy form, because the parts are indexed 0 to 2
-                    // and sent reversed as yyyy-MM-dd. For example "05-03-1990" is sent as
-                    // "1990-03-05".
+                    // A date in dd-MM-yyyy form is sent reversed as yyyy-MM-dd, because the parts
+                    // are indexed 0 to 2. For example "05-03-1990" is sent as "1990-03-05"; an
+                    // empty field is sent as an empty birthday.
                     var datelist = dateText.Text.Split('-');
+                    string birthday = dateText.Text.Length == 0 ? "" : datelist[2] + "-" + datelist[1] + "-" + datelist[0];
 
                     //----------- Update server data -----//
-                    string parsed = await executor.UpdateProfileInfo(prefs1.GetString("token", "dfsgsdfg"), f, l, phoneText.Text, addressText.Text, 21 + "", datelist[2] + "-" + datelist[1] + "-" + datelist[0]);
+                    string parsed = await executor.UpdateProfileInfo(prefs1.GetString("token", "dfsgsdfg"), f, l, phoneText.Text, addressText.Text, 21 + "", birthday);
 
                     if (parsed.Equals("error"))
                     {

@@ -285,6 +285,7 @@ namespace ValraLor.Droid
 				builder.Show();
 			};
 
+			executor = await AsyncExecutor.NewInstance();
 			//check the network connectivity, if it is available get the range from the server
 			if (Utils.IsOnline(this))
 			{
@@ -294,7 +295,6 @@ namespace ValraLor.Droid
 				walka.SetCancelable(false);
 				walka.Show();
 				//we call the range method and pass the token as parameter
-				executor = await AsyncExecutor.NewInstance();
 				string result = await executor.GetRange(prefs1.GetString("token", "fdgserg"));
 				//check the result if its different from the "error" it stores the range otherwise it shows an error message on the ui to the user.
 				if (!result.Equals("error"))

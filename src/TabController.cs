@@ -296,9 +296,9 @@ namespace ValraLor.Droid
                         string lasearch = JObject.Parse(laSearches)["history"].ToString();
                         // The history value is sent as a bracketed list, so the first and last
                         // characters are cut off before splitting on commas; entries keep any
-                        // quotes or spaces around them. An empty history "[]" yields one empty
-                        // string, not an empty list.
-                        searches = new List<string>(lasearch.Substring(1, lasearch.Length - 2).Split(new string[] { "," }, StringSplitOptions.None));
+                        // quotes or spaces around them. An empty history "[]" yields an empty
+                        // list.
+                        searches = new List<string>(lasearch.Substring(1, lasearch.Length - 2).Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries));
                         // This registers a receiver that OnResume registers again, replacing the
                         // field; only the latest one is unregistered in OnPause.
                         receiver = new ConnectionBroadcastReceiver(connection);
@@ -311,8 +311,9 @@ namespace ValraLor.Droid
                             xs.StoreName = s["store_name"].ToString();
                             xs.StoreUrl = executor.GetStoreImagesUrl() + xs.StoreId + "/icon.png";
                             xs.Text = s["msg"].ToString();
-                            // Dates are shown day first, as FragmentNotifications' refresh shows them.
-                            xs.Date = DateTime.Parse(s["pdate"].ToString()).ToString("dd-MM-yyyy");
+                            // Notification dates are turned into long display strings with the
+                            // current culture.
+                            xs.Date = DateTime.Parse(s["pdate"].ToString()).ToString("dddd, dd MMMM yyyy");
                             xs.Read = int.Parse(s["has_read"].ToString()) == 1;
                             xs.Type = int.Parse(s["notification_type"].ToString());
                             nots.Add(xs);
@@ -390,7 +391,7 @@ namespace ValraLor.Droid
                     });
                 }
 
-                // Category ids are 1-based positions in this list, as RefreshStores reads them.
+                // Category ids are 1-based positions in this list, as ReadStores reads them.
                 foreach (JToken c in JArray.Parse(categories))
                 {
                     CategoryInfo ci = new CategoryInfo();
@@ -905,10 +906,10 @@ namespace ValraLor.Droid
                 si.Name = x["store_name"].ToString();
                 // The distance is parsed with the current culture while the
                 // coordinates below use en-GB, so the same text can read differently
-                // on a device whose culture uses a decimal comma. Format "#.##" turns
-                // 0.456 into ".46 Km" and 0 into " Km".
+                // on a device whose culture uses a decimal comma. Format "0.##" turns
+                // 0.456 into "0.46 Km" and 0 into "0 Km".
                 double km = double.Parse(x["store_distance"].ToString());
-                si.KmString = km.ToString("#.##") + " Km";
+                si.KmString = km.ToString("0.##") + " Km";
                 si.Lat = double.Parse(x["store_lat"].ToString(), CultureInfo.GetCultureInfo("en-GB"));
                 si.Lon = double.Parse(x["store_lon"].ToString(), CultureInfo.GetCultureInfo("en-GB"));
                 // Category ids from the server are taken as 1-based positions into

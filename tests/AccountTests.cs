@@ -24,7 +24,7 @@ namespace ValraLor.Tests
             Assert.Contains("toast \"Please fill in both fields\"", screens[2]);
             Assert.Contains("toast \"Registered. Please log in.\"", screens[4]);
             Assert.NotNull(await server.Login(email, "pw1"));
-            Assert.Contains("toast \"Please enter your registered e-mail\"", screens[5]);
+            Assert.Contains("toast \"This e-mail is already registered\"", screens[5]);
             Assert.Contains("toast \"Wrong e-mail or password\"", screens[7]);
             Assert.StartsWith("== WalkthroughScreen", screens[10]);
             Assert.StartsWith("== TabController", screens[12]);
@@ -69,11 +69,14 @@ namespace ValraLor.Tests
         [Fact]
         public void Push_TokenSubscribesAndTheNotificationOpensTheApp()
         {
-            var screens = Device.Run(server, "token", "type loginEmail someone", "push Sale / Half price today", "notification");
+            var screens = Device.Run(server, new[] { "token", "type loginEmail someone", "push Sale / Half price today", "notification" }
+                .Concat(Device.LogIn(ServerFixture.Anna, ServerFixture.AnnaPass)).Concat(new[] { "push Sale / Half price today", "notification" }).ToArray());
             Assert.Contains("gcm subscribed /topics/global token=device-token-2", screens[1]);
             Assert.Contains("notification \"Sale\" \"Half price today\"", screens[3]);
             Assert.StartsWith("== LoginScreen", screens[4]);
             Device.Line(screens[4], "loginEmail", "\"\"");
+            // A logged-in user's kept session logs in at once.
+            Assert.StartsWith("== TabController", screens[11]);
         }
     }
 }

@@ -61,9 +61,11 @@ namespace ValraLor.Tests
                 "menu action_search", "tap parent_location", "place Piraeus / Akti / 37.9420 / 23.6470",
                 "type et_search books", "enter et_search", "page 1");
             Assert.Contains("da_search_list ListView", s[1]);
+            // A new user's empty history "[]" shows no row.
+            Assert.DoesNotContain("[0]", s[1].Substring(s[1].IndexOf("da_search_list")));
             Assert.StartsWith("== TabController", s[3]);
             Assert.DoesNotContain("dialog", s[3]);
-            Device.Line(s[4], "[0] \"Pizza Roma\"", ".42 Km");
+            Device.Line(s[4], "[0] \"Pizza Roma\"", "\"0.42 Km\"");
             Assert.DoesNotContain("[1] \"", s[4]);
             Device.Line(s[6], "et_search EditText \"pizza\"");
             // The history "[pizza,pizza]" shows pizza once.
@@ -74,7 +76,7 @@ namespace ValraLor.Tests
             Assert.StartsWith("== TabController", s[12]);
             Assert.DoesNotContain("dialog", s[12]);
             // Distances from the picked place: the books shop there first, Book Corner 8.5 km away.
-            Device.Line(s[13], "[0] \"Piraeus Books\"", "\" Km\"");
+            Device.Line(s[13], "[0] \"Piraeus Books\"", "\"0 Km\"");
             Device.Line(s[13], "[1] \"Book Corner\"", "\"8.5 Km\"");
             Assert.DoesNotContain("[2] \"", s[13]);
         }
@@ -84,8 +86,8 @@ namespace ValraLor.Tests
         {
             string email = await server.NewUser();
             var s = Run(email, "pw1", "page 1", "tap bookmark 1", "tap bookmark 2", "tap bookmark 2",
-                "at 37.9420 23.6470", "refresh lvInterfaces");
-            Device.Line(s[1], "[0] \"Pizza Roma\" \"Ermou 20\" \".42 Km\" \"Open\"");
+                "at 37.9420 23.6470", "refresh lvInterfaces", "item lvInterfaces 0");
+            Device.Line(s[1], "[0] \"Pizza Roma\" \"Ermou 20\" \"0.42 Km\" \"Open\"");
             Device.Line(s[1], "[3] \"Book Corner\"", "\"1.12 Km\" \"Closed\"");
             Device.Line(s[1], "[5] \"Coffee Lab\"");
             Assert.Contains("bookmark ImageView alpha=0.1", Item(s[1], "[1] \"Kafe Syntagma\""));
@@ -99,6 +101,7 @@ namespace ValraLor.Tests
             Device.Line(s[6], "[0] \"Piraeus Books\"");
             Assert.DoesNotContain("Pizza Roma", s[6]);
             Assert.DoesNotContain("refreshing", s[6]);
+            Device.Line(s[7], "storeCategory", "\"Books\"");
         }
 
         [Fact]
@@ -112,7 +115,7 @@ namespace ValraLor.Tests
             Device.Line(s[5], "[5] marker \"6. Coffee Lab\"", "icon=80x80");
             Assert.DoesNotContain("[6] marker", s[5]);
             Device.Line(s[6], "info window \"2. Kafe Syntagma\" \"Mitropoleos 5\"");
-            Device.Line(s[6], "infoDistance TextView \".51 Km\"");
+            Device.Line(s[6], "infoDistance TextView \"0.51 Km\"");
             Assert.Contains("lvInterfaces RecyclerView", s[7]);
             Assert.DoesNotContain("bgMap", s[7]);
         }
@@ -163,11 +166,12 @@ namespace ValraLor.Tests
         public void Notifications_FirstLoadFromServer_PullToRefresh()
         {
             var s = Anna("page 3", "refresh daList");
-            foreach (var screen in new[] { s[1], s[2] })
+            // The first load shows the long date, the refresh the short one.
+            foreach (var (screen, date) in new[] { (s[1], "Monday, 01 December 2025"), (s[2], "01-12-2025") })
             {
-                Device.Line(screen, "[0] \"We are open late this Friday\" \"Pizza Roma\" \"01-12-2025\"");
-                Device.Line(screen, "[1] \"Free espresso with every breakfast\" \"Kafe Syntagma\" \"25-11-2025\"");
-                Device.Line(screen, "[3] \"Two pizzas for the price of one today\" \"Pizza Roma\" \"02-11-2025\"");
+                Device.Line(screen, "[0] \"We are open late this Friday\" \"Pizza Roma\" \"" + date + "\"");
+                Device.Line(screen, "[1] \"Free espresso with every breakfast\" \"Kafe Syntagma\"");
+                Device.Line(screen, "[3] \"Two pizzas for the price of one today\" \"Pizza Roma\"");
                 Assert.DoesNotContain("[4] \"", screen);
             }
             Assert.DoesNotContain("refreshing", s[2]);

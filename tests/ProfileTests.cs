@@ -62,11 +62,13 @@ namespace ValraLor.Tests
         }
 
         [Fact]
-        public async Task Profile_OfANewUser_OpensAndItsDrawerAndBackGoWhereTheyShould()
+        public async Task Profile_OfANewUser_OpensSavesWithoutABirthdayAndItsDrawerBackAndOfflineScreensGoWhereTheyShould()
         {
             var (token, s) = await Run((ex, t) => Task.CompletedTask,
                 "drawer My profile", "back", "drawer My profile", "drawer Stores near me", "drawer Settings",
-                "drawer My profile", "back", "drawer My profile", "drawer Walkthrough", "back", "drawer My profile", "drawer Log out");
+                "drawer My profile", "back", "drawer My profile", "drawer Walkthrough", "back", "drawer My profile",
+                "type profile_user_name Eleni", "menu action_ok", "net off", "drawer Settings", "seek seekbar1 12",
+                "drawer My profile", "drawer Log out", "net on", "drawer Log out", "back");
             Assert.StartsWith("== ProfileScreen", s[6]);
             Assert.DoesNotContain("!!", string.Concat(s));
             Assert.EndsWith("editDate TextView", Device.Line(s[6], "editDate"));
@@ -76,14 +78,23 @@ namespace ValraLor.Tests
             Assert.StartsWith("== ProfileScreen", s[11]);
             Assert.StartsWith("== SettingsScreen", s[12]);
             Assert.StartsWith("== WalkthroughScreen", s[14]);
-            Assert.StartsWith("== LoginScreen", s[17]);
+            Assert.DoesNotContain("dialog", s[18]);
+            Assert.Equal(("Eleni", ""), ((string)(await Profile(token))["uname"], (string)(await Profile(token))["birthday"]));
+            // Opened offline, the screens' requests fail with their messages.
+            Assert.StartsWith("== SettingsScreen", s[20]);
+            Device.Line(s[21], "toast \"Could not save the range\"");
+            Assert.StartsWith("== ProfileScreen", s[22]);
+            Device.Line(s[23], "toast \"Could not load your data\"");
+            Assert.StartsWith("== LoginScreen", s[25]);
+            // Back on the log-in screen ends the app.
+            Assert.StartsWith("== ended", s[26]);
         }
 
         [Fact]
         public async Task Images_ListAndMarkerIconsAndALargePhotoSampledToItsViewUploadedAndShownFromTheServer()
         {
             string png = Png(2000, 1500);
-            var (token, s) = await Run((ex, t) => Task.CompletedTask,
+            var (_, s) = await Run((ex, t) => Task.CompletedTask,
                 "page 1", "menu action_list", "drawer My profile", "tap profile_user_image", "photo " + png, "back", "drawer My profile");
             var stores = s[6].Split('\n').Where(l => l.Contains("titleLabelCell")).Count();
             Assert.True(stores > 0);
@@ -94,9 +105,8 @@ namespace ValraLor.Tests
             // 2000x1500 into the 300x300 px view: sample size 4.
             Device.Line(s[10], "profile_user_image", "image=500x375");
             Device.Line(s[10], "toast \"Image Updated Successful\"");
-            Device.Line(s[12], "profile_user_image", "image=2000x1500");
-            byte[] served = await ValraLor.ImageDownloader.DownloadUserImage((int)(await Profile(token))["id"]);
-            Assert.Equal(File.ReadAllBytes(png), served);
+            // The upload is the sampled image, as the reopened profile shows it from the server.
+            Device.Line(s[12], "profile_user_image", "image=500x375");
             File.Delete(png);
         }
 

@@ -869,7 +869,10 @@ namespace ValraLor
         }
 
         // The prizes are the offers' rewards, so their images lie under the offers address.
-        public string GetGiftsUrl() => GetCampaignImagesUrl();
+        public string GetGiftsUrl()
+        {
+            return GetCampaignImagesUrl();
+        }
 
         public string GetCategoryImagesUrl()
         {

@@ -165,8 +165,6 @@ namespace Android.App
     public class AlertDialog : Dialog
     {
         internal string Message;
-        internal string[] Items;
-        internal EventHandler<DialogClickEventArgs> ItemsHandler;
         internal readonly Dictionary<int, Button> Buttons = new Dictionary<int, Button>();
 
         public AlertDialog(Context context) : base(context) { }
@@ -180,8 +178,6 @@ namespace Android.App
             b.DefaultClick = () => { handler?.Invoke(this, new DialogClickEventArgs(which)); Dismiss(); };
             Buttons[which] = b;
         }
-
-        internal void PickItem(int i) { ItemsHandler?.Invoke(this, new DialogClickEventArgs(i)); Dismiss(); }
 
         public class Builder : DialogBuilder<Builder, AlertDialog>
         {
@@ -252,7 +248,6 @@ namespace Android.Device
         public TB SetMessage(int messageId) => SetMessage(S(messageId));
         public TB SetMessage(string message) => Step(d => d.Message = message);
         public TB SetView(View view) => Step(d => d.ContentView = view);
-        public TB SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) => Step(d => { d.Items = items; d.ItemsHandler = handler; });
         public TB SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Step(d => d.SetButton(-1, text, handler));
         public TB SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetPositiveButton(S(textId), handler);
         public TB SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Step(d => d.SetButton(-2, text, handler));

@@ -15,8 +15,8 @@
 //   drawer "Title"           an item of the drawer's navigation view, shown while the drawer is open
 //   circle LAT,LON radius=R / [N] marker "title" LAT,LON icon=WxH / info window "title" "snippet"
 //                            under "ID Map camera=LAT,LON zoom=Z"; the info window's views follow
-//   dialog TYPE "title"      each shown dialog of the top activity, then: message "text", [N] item "text",
-//                            the views of its content, button positive|negative "text"
+//   dialog TYPE "title"      each shown dialog of the top activity, then: message "text", the views of
+//                            its content, button positive|negative "text"
 //   menu ID "title"          each shown options-menu item; "menu home" when the home button is shown
 //   toast "text" / notification "title" "text" / gcm subscribed TOPIC token=T     since the last print
 //   !! ...                   a command's error, or "!! exception: Type: message" of the app, at once
@@ -111,11 +111,7 @@ namespace Android.Device
             foreach (var dlg in d.ShownDialogs())
             {
                 p.Line(1, "dialog " + dlg.GetType().Name + (dlg.Title != null ? " " + Printer.Quote(dlg.Title) : ""));
-                if (dlg is Android.App.AlertDialog a)
-                {
-                    if (a.Message != null) p.Line(2, "message " + Printer.Quote(a.Message));
-                    for (int i = 0; i < (a.Items?.Length ?? 0); i++) p.Line(2, "[" + i + "] item " + Printer.Quote(a.Items[i]));
-                }
+                if (dlg is Android.App.AlertDialog a && a.Message != null) p.Line(2, "message " + Printer.Quote(a.Message));
                 dlg.ContentView?.Print(p, 2);
                 if (dlg is Android.App.AlertDialog b)
                     foreach (var kv in b.Buttons.OrderBy(k => -k.Key))
@@ -173,7 +169,7 @@ namespace Android.Device
                     case "enter": Find<TextView>(args[0]).RaiseEditorAction(ImeAction.ImeNull); break;
                     case "menu": Menu(rest); break;
                     case "drawer": Drawer(rest); break;
-                    case "dialog": Dialog(args[0], rest.Length > args[0].Length ? rest.Substring(args[0].Length + 1) : ""); break;
+                    case "dialog": Dialog(args[0]); break;
                     case "back": Back(); break;
                     case "page": (Shown().OfType<ViewPager>().FirstOrDefault() ?? throw new CommandError("no pager")).CurrentItem = N(args[0]); break;
                     case "refresh": Refresh(Find(args[0])); break;
@@ -282,17 +278,10 @@ namespace Android.Device
             nav.Select(item);
         }
 
-        void Dialog(string what, string text)
+        void Dialog(string what)
         {
             var dlg = d.ShownDialogs().LastOrDefault() as Android.App.AlertDialog ?? throw new CommandError("no dialog");
-            if (what == "item")
-            {
-                int i = Array.FindIndex(dlg.Items ?? new string[0], x => x == text);
-                if (i < 0) throw new CommandError("no dialog item " + text);
-                dlg.PickItem(i);
-                return;
-            }
-            int which = what == "positive" ? -1 : what == "negative" ? -2 : what == "neutral" ? -3 : throw new CommandError("dialog positive|negative|neutral|item TEXT");
+            int which = what == "positive" ? -1 : what == "negative" ? -2 : what == "neutral" ? -3 : throw new CommandError("dialog positive|negative|neutral");
             if (!dlg.Buttons.TryGetValue(which, out var b)) throw new CommandError("no " + what + " button");
             b.PerformClick();
         }

@@ -156,15 +156,20 @@ namespace Android.Device
 
         internal void Event(string line) { lock (Events) Events.Add(line); }
 
-        // Waits until the UI thread has been idle for 150 ms, no worker runs and no HTTP request is under way.
+        // Waits until the UI thread has been idle for 150 ms, no worker runs, no thread-pool work (the app's
+        // Task.Run) is queued or running and no HTTP request is under way. The pool is read before the
+        // queue, so work that ends in between has posted its continuation already.
         internal void WaitIdle(int timeoutMs = 30000)
         {
             long end = Environment.TickCount64 + timeoutMs;
             while (Environment.TickCount64 < end && !Ended)
             {
+                ThreadPool.GetMaxThreads(out int max, out _);
+                ThreadPool.GetAvailableThreads(out int free, out _);
+                bool poolIdle = ThreadPool.PendingWorkItemCount == 0 && max == free;
                 lock (queue)
                     if (queue.Count == 0 && !inTurn && Environment.TickCount64 - lastTurn >= 150
-                        && Volatile.Read(ref http) <= 0 && Volatile.Read(ref workers) <= 0) return;
+                        && poolIdle && Volatile.Read(ref http) <= 0 && Volatile.Read(ref workers) <= 0) return;
                 Thread.Sleep(20);
             }
         }
