@@ -292,6 +292,7 @@ namespace ValraLor.Droid
                             storeList.Clear();
                             string getStores = (jObjectResp["stores"]).ToString();
                             JArray array2 = JArray.Parse(getStores);
+                            JArray categories = JArray.Parse(caria);
 
                             foreach (var o in array2)
                             {
@@ -307,7 +308,7 @@ namespace ValraLor.Droid
                             temp.Lat = double.Parse(o["store_lat"].ToString(), System.Globalization.CultureInfo.GetCultureInfo("en-GB"));
                             temp.Lon = double.Parse(o["store_lon"].ToString(), System.Globalization.CultureInfo.GetCultureInfo("en-GB"));
                             temp.CatId = int.Parse(o["store_cat_id"].ToString());
-                            temp.Category = JArray.Parse(caria)[temp.CatId - 1]["cat_name"].ToString();
+                            temp.Category = categories[temp.CatId - 1]["cat_name"].ToString();
                             // Image path is base URL, store code, then "/icon.png", e.g. code 12
                             // gives base + "12/icon.png".
                             temp.ImageURL = executor.GetStoreImagesUrl()+temp.Code+"/icon.png";

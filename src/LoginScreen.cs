@@ -42,10 +42,10 @@ namespace ValraLor.Droid
             };
 
             // A kept session logs in at once, through the log-in path, with the kept e-mail and password.
-            if (prefs1.GetString("email", null) != null && prefs1.GetString("pass", null) != null)
+            email.Text = prefs1.GetString("email", "");
+            password.Text = prefs1.GetString("pass", "");
+            if (email.Text.Length > 0 && password.Text.Length > 0)
             {
-                email.Text = prefs1.GetString("email", null);
-                password.Text = prefs1.GetString("pass", null);
                 OnLogin(this, EventArgs.Empty);
             }
         }
