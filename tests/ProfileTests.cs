@@ -79,7 +79,8 @@ namespace ValraLor.Tests
             Assert.StartsWith("== SettingsScreen", s[12]);
             Assert.StartsWith("== WalkthroughScreen", s[14]);
             Assert.DoesNotContain("dialog", s[18]);
-            Assert.Equal(("Eleni", ""), ((string)(await Profile(token))["uname"], (string)(await Profile(token))["birthday"]));
+            var saved = await Profile(token);
+            Assert.Equal(("Eleni", ""), ((string)saved["uname"], (string)saved["birthday"]));
             // Opened offline, the screens' requests fail with their messages.
             Assert.StartsWith("== SettingsScreen", s[20]);
             Device.Line(s[21], "toast \"Could not save the range\"");
