@@ -125,7 +125,7 @@ namespace ValraLor.Tests
         {
             string email = await server.NewUser();
             var s = Run(email, "pw1", "menu action_grid", "menu action_grid", "tap favorite 1", "tap favorite 3", "tap favorite 3",
-                "item daList 1", "item daList 3", "tap fab", "page 1", "page 0", "tap fab", "page 1");
+                "item daList 1", "item daList 3", "tap fab", "page 1", "page 0", "gps off", "tap fab", "page 1");
             Assert.Contains("daGrid RecyclerView", s[1]);
             Assert.DoesNotContain("daList", s[1]);
             Assert.Contains("daList RecyclerView", s[2]);
@@ -141,9 +141,12 @@ namespace ValraLor.Tests
             Assert.StartsWith("== TabController", s[8]);
             var picked = s[9].Split('\n').Where(l => l.StartsWith("          [")).Select(l => l.Split('"')[1]).ToArray();
             Assert.Equal(new[] { "Kafe Syntagma", "Book Corner", "Coffee Lab", "Piraeus Books" }, picked);
-            // None picked: every category's stores.
+            // None picked, location off: the passive provider's last fix, every category's stores.
+            Assert.StartsWith("== TabController", s[12]);
+            Assert.DoesNotContain("Loading stores", s[12]);
+            Device.Line(s[13], "[0] \"Pizza Roma\"", "\"0.42 Km\"");
             foreach (var name in new[] { "Pizza Roma", "Kafe Syntagma", "Fashion Point", "Book Corner", "Piraeus Books" })
-                Device.Line(s[12], "] \"" + name + "\"");
+                Device.Line(s[13], "] \"" + name + "\"");
         }
 
         [Fact]

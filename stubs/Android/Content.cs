@@ -319,14 +319,15 @@ namespace Android.Locations
         public double Longitude { get; set; }
     }
 
-    // GPS and network are on or off together (the console's "gps on/off"); passive follows them.
+    // GPS and network are on or off together (the console's "gps on/off"); passive is always on and
+    // keeps the device's last fix, also while they are off.
     public class LocationManager : Java.Lang.Object
     {
         public const string GpsProvider = "gps", NetworkProvider = "network", PassiveProvider = "passive";
         static Device.Device D => Device.Device.Current;
 
         public bool IsProviderEnabled(string provider) => provider == PassiveProvider || D.LocationOn;
-        public Location GetLastKnownLocation(string provider) => D.LocationOn ? D.Fix(provider) : null;
+        public Location GetLastKnownLocation(string provider) => D.LocationOn || provider == PassiveProvider ? D.Fix(provider) : null;
 
         public void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener)
         {
