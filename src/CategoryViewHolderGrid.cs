@@ -33,21 +33,23 @@ namespace ValraLor.Droid
                 // When offline the click does nothing and gives no message.
                 if (Utils.IsOnline(contextaki))
                 {
-                    // Because of ConfigureAwait(false), the code after each await may run off the
-                    // UI thread while it still updates views and shows toasts.
-                    AsyncExecutor executor = (await AsyncExecutor.NewInstance().ConfigureAwait(false));
+                    // The code after each await runs on the UI thread, as it updates views and shows
+                    // toasts. The category is taken before the awaits, so a cell rebound meanwhile
+                    // still changes the category that was tapped.
+                    CategoryInfo category = categories[AdapterPosition];
+                    AsyncExecutor executor = (await AsyncExecutor.NewInstance());
 
                     // Sends the opposite flag, 0 to remove and 1 to add; the local state changes
                     // only when the server reply is not "error".
-                    if (categories[AdapterPosition].IsFav)
+                    if (category.IsFav)
                     {
-                        string res = await executor.SetCategoryAsFavorite(categories[AdapterPosition].Code,
-                            prefs1.GetString("token", "grjer"), 0).ConfigureAwait(false);
+                        string res = await executor.SetCategoryAsFavorite(category.Code,
+                            prefs1.GetString("token", "grjer"), 0);
 
                         if (!res.Equals("error"))
                         {
-                            categories[AdapterPosition].SetFav(0);
-                            SetBookmarked(categories[AdapterPosition].IsFav);
+                            category.SetFav(0);
+                            SetBookmarked(category.IsFav);
                         }
 
                         else 
@@ -58,13 +60,13 @@ namespace ValraLor.Droid
 
                     else
                     {
-                        string res = await executor.SetCategoryAsFavorite(categories[AdapterPosition].Code,
-                            prefs1.GetString("token", "grjer"), 1).ConfigureAwait(false);
+                        string res = await executor.SetCategoryAsFavorite(category.Code,
+                            prefs1.GetString("token", "grjer"), 1);
 
                         if (!res.Equals("error"))
                         {
-                            categories[AdapterPosition].SetFav(1);
-                            SetBookmarked(categories[AdapterPosition].IsFav);
+                            category.SetFav(1);
+                            SetBookmarked(category.IsFav);
                         }
 
                         else

@@ -33,22 +33,23 @@ namespace ValraLor.Droid
             {
                 if (Utils.IsOnline(contextaki))
                 {
+                    // The category is taken before the awaits, so a row rebound or removed
+                    // meanwhile still changes the category that was tapped.
+                    CategoryInfo category = categories[AdapterPosition];
                     var executor = await AsyncExecutor.NewInstance();
 
-                    // AdapterPosition is read again after each await; if the row is rebound or
-                    // removed meanwhile it can point at a different category or be -1.
-                    if (categories[AdapterPosition].IsFav)
+                    if (category.IsFav)
                     {
                         // Sending 0 clears the favourite, 1 sets it; the saved token is sent, with
                         // a fixed fallback when none is stored.
-                        String response = await executor.SetCategoryAsFavorite(categories[AdapterPosition].Code, prefs1.GetString("token","grjer"), 0);
+                        String response = await executor.SetCategoryAsFavorite(category.Code, prefs1.GetString("token","grjer"), 0);
 
                         // The executor signals failure with the literal string "error"; any other
                         // response counts as success.
                         if (!response.Equals("error"))
                         {
-                            categories[AdapterPosition].SetFav(0);
-                            SetBookmarked(categories[AdapterPosition].IsFav);
+                            category.SetFav(0);
+                            SetBookmarked(category.IsFav);
                         }
                         else
                         {
@@ -57,12 +58,12 @@ namespace ValraLor.Droid
                     }
                     else
                     {
-                        String response = await executor.SetCategoryAsFavorite(categories[AdapterPosition].Code, prefs1.GetString("token", "grjer"), 1);
+                        String response = await executor.SetCategoryAsFavorite(category.Code, prefs1.GetString("token", "grjer"), 1);
 
                         if (!response.Equals("error"))
                         {
-                            categories[AdapterPosition].SetFav(1);
-                            SetBookmarked(categories[AdapterPosition].IsFav);
+                            category.SetFav(1);
+                            SetBookmarked(category.IsFav);
                         }
                         else
                         {

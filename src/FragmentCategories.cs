@@ -93,7 +93,7 @@ namespace ValraLor.Droid
 
 			if ((int)Android.OS.Build.VERSION.SdkInt >= (int)BuildVersionCodes.IceCreamSandwich)
 			{
-				refresher.SetColorSchemeColors(Android.Resource.Color.HoloBlueDark,
+				refresher.SetColorSchemeResources(Android.Resource.Color.HoloBlueDark,
 					Android.Resource.Color.HoloPurple,
 					Android.Resource.Color.DarkerGray,
 					Android.Resource.Color.HoloGreenLight);

@@ -61,27 +61,25 @@ namespace ValraLor.Droid
 
 
 		}
-		private void HandleRefresh(object sender, EventArgs e)
+		private async void HandleRefresh(object sender, EventArgs e)
 		{
 			try
 			{
-				RefreshNotifications();
+				await RefreshNotifications();
 
-				// RefreshNotifications is async void, so this runs before the download finishes
-				// and its exceptions are not caught here.
+				// Runs once the download is in, and its exceptions are caught here.
 				refresher.Refreshing = false;
 			}
-			catch (System.SystemException)
+			catch (System.Exception)
 			{
+				refresher.Refreshing = false;
 				Toast.MakeText(context, Resource.String.SwipingSlowly, ToastLength.Short).Show();
 			}
 		}
 
-		private async void RefreshNotifications()
+		private async Task RefreshNotifications()
 		{
-			// myFragment is the instance most recently built by NewInstance, which may not be this
-			// one.
-			if (Utils.IsOnline(myFragment.Context))
+			if (Utils.IsOnline(Context))
 			{
 				// A new executor is created on every refresh.
 				this.executor = await AsyncExecutor.NewInstance();
@@ -92,11 +90,11 @@ namespace ValraLor.Droid
 					JObject j = JObject.Parse(s);
 					// The response holds the notifications as a JSON array under "rdata".
 					JArray notisSkatofasistas = JArray.Parse(j["rdata"].ToString());
+					List<NotificationInfo> fresh = new List<NotificationInfo>();
 					await  Task.Run(() =>
 {
-	// The shared list is cleared and refilled on a worker thread while the adapter may still read
-	// it; NotifyDataSetChanged runs only after the task completes.
-	nots.Clear();
+	// The notifications are read on a worker thread into a list of their own; the shared list
+	// the adapter reads is refilled on the UI thread, right before NotifyDataSetChanged.
 	foreach (JToken noti in notisSkatofasistas)
 	{
 		NotificationInfo not = new NotificationInfo();
@@ -122,10 +120,12 @@ namespace ValraLor.Droid
 		not.StoreUrl = this.executor.GetStoreImagesUrl() + not.StoreId + "/icon.png";
 		not.Text = noti["msg"].ToString();
 		not.Type = int.Parse(noti["notification_type"].ToString());
-		nots.Add(not);
+		fresh.Add(not);
 
 	}
 });
+					nots.Clear();
+					nots.AddRange(fresh);
 					this.daList.GetAdapter().NotifyDataSetChanged();
 
 				}

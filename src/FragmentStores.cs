@@ -210,13 +210,13 @@ namespace ValraLor.Droid
 
                 await RefreshStores();
 
-                // Reached only on success, so after a failure the spinner keeps turning until the
-                // next successful refresh.
                 refresher.Refreshing = false;
 
             }
             catch (Exception)
             {
+                // A failed refresh stops the spinner too.
+                refresher.Refreshing = false;
                 Toast.MakeText(context, Resource.String.NoNetwork, ToastLength.Short).Show();
             }
         }
@@ -284,12 +284,12 @@ namespace ValraLor.Droid
                     if (!resp.Equals("error"))
                     {
                         JObject jObjectResp = JObject.Parse(resp);
-                        // Parsing runs off the UI thread but mutates the shared list the adapter
-                        // reads; ConfigureAwait(true) brings execution back to the UI thread for
-                        // NotifyDataSetChanged.
+                        // Parsing runs off the UI thread into a list of its own; ConfigureAwait(true)
+                        // brings execution back to the UI thread, where the shared list the adapter
+                        // reads is refilled before NotifyDataSetChanged.
+                        List<StoreInfo> fresh = new List<StoreInfo>();
                         await Task.Run(() =>
                         {
-                            storeList.Clear();
                             string getStores = (jObjectResp["stores"]).ToString();
                             JArray array2 = JArray.Parse(getStores);
                             JArray categories = JArray.Parse(caria);
@@ -316,10 +316,13 @@ namespace ValraLor.Droid
                             temp.SetFav(int.Parse(o["store_isfav"].ToString()));
                             temp.SetOpen(int.Parse(o["store_is_open"].ToString()));
 
-                            storeList.Add(temp);
+                            fresh.Add(temp);
 
                             }
                         }).ConfigureAwait(true);
+
+                        storeList.Clear();
+                        storeList.AddRange(fresh);
 
                         daList.GetAdapter().NotifyDataSetChanged();
 
@@ -409,8 +412,10 @@ namespace ValraLor.Droid
            {
 
 
-               // A "me" marker title has no number, so int.Parse would throw for it.
+               // A "me" marker title has no number, so its info window opens no store.
                string[] aktonia3 = args.Marker.Title.Split('.');
+               int number;
+               if (!int.TryParse(aktonia3[0], out number)) return;
                Intent intent = new Intent(context, typeof(BusinessProfileScreen));
                intent.PutExtra("lat", storeList[int.Parse(aktonia3[0]) - 1].Lat);
                intent.PutExtra("lon", storeList[int.Parse(aktonia3[0]) - 1].Lon);
@@ -447,8 +452,10 @@ namespace ValraLor.Droid
             string[] aktonia4 = e.Marker.Title.Split('.');
 
             myMap.MoveCamera(CameraUpdateFactory.NewLatLng(e.Marker.Position));
-            // The adapter is swapped on every click so the info window describes the store tapped.
-            myMap.SetInfoWindowAdapter(new MyInfoWindowAdapter(context, storeList[int.Parse(aktonia4[0]) - 1]));
+            // The adapter is swapped on every click so the info window describes the store tapped;
+            // the "me" marker, whose title has no number, gets the map's own info window.
+            int number;
+            myMap.SetInfoWindowAdapter(int.TryParse(aktonia4[0], out number) ? new MyInfoWindowAdapter(context, storeList[number - 1]) : null);
             e.Marker.ShowInfoWindow();
 
         }

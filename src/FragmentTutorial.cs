@@ -29,7 +29,8 @@ namespace ValraLor.Droid
         /// <summary>
         /// The framework recreates fragments through this constructor, for example after a
         /// configuration change. The static fields keep whatever the last NewInstance call stored,
-        /// or null if none ran in this process.
+        /// or null if none ran in this process; OnCreateView then takes the activity and the
+        /// preferences from the page itself.
         /// </summary>
         public FragmentTutorialOne()
         {
@@ -62,6 +63,10 @@ namespace ValraLor.Droid
        
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            // A page the framework made again, after the process was, has had no NewInstance: its
+            // own activity stands in for the one NewInstance would have stored.
+            context = context ?? Activity;
+            prefs1 = prefs1 ?? context.GetSharedPreferences("draretordroid", FileCreationMode.Private);
            
             // Inflated without a parent, so layout parameters on the root of
             // tutorial_slider_layout are not applied.
@@ -184,6 +189,10 @@ namespace ValraLor.Droid
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            // A page the framework made again, after the process was, has had no NewInstance: its
+            // own activity stands in for the one NewInstance would have stored.
+            context = context ?? Activity;
+            prefs1 = prefs1 ?? context.GetSharedPreferences("draretordroid", FileCreationMode.Private);
 
             View view = inflater.Inflate(Resource.Layout.tutorial_slider_layout, null, false);
             RelativeLayout backgroundImage = view.FindViewById<RelativeLayout>(Resource.Id.tutorialBgImage);
@@ -301,6 +310,10 @@ namespace ValraLor.Droid
         private static EventHandler fh = null;
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            // A page the framework made again, after the process was, has had no NewInstance: its
+            // own activity stands in for the one NewInstance would have stored.
+            context = context ?? Activity;
+            prefs1 = prefs1 ?? context.GetSharedPreferences("draretordroid", FileCreationMode.Private);
 
             View view = inflater.Inflate(Resource.Layout.tutorial_slider_layout, null, false);
             RelativeLayout backgroundImage = view.FindViewById<RelativeLayout>(Resource.Id.tutorialBgImage);

@@ -17,7 +17,8 @@ namespace ValraLor.Droid
     public class FragmentTutorialFour : Android.Support.V4.App.Fragment
     {
         /// <summary>
-        /// Static fields are shared by every instance and set only through NewInstance.
+        /// Static fields are shared by every instance and set through NewInstance; a page made
+        /// again without it takes the activity and preferences from itself.
         /// </summary>
         static int pos;
         static Activity context;
@@ -49,6 +50,10 @@ namespace ValraLor.Droid
 
         public override View OnCreateView (LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            // A page the framework made again, after the process was, has had no NewInstance: its
+            // own activity stands in for the one NewInstance would have stored.
+            context = context ?? Activity;
+            prefs1 = prefs1 ?? context.GetSharedPreferences("draretordroid", FileCreationMode.Private);
             View view = inflater.Inflate(Resource.Layout.fragment_tutorial_four, null, false);
 
             RelativeLayout r = view.FindViewById<RelativeLayout>(Resource.Id.rlShare);

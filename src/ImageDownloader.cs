@@ -54,9 +54,9 @@ namespace ValraLor.Droid
                 }
                 else
                 {
-                    // This placeholder goes onto a new ImageView that is never attached to the
-                    // screen. The original view keeps its previous image.
-                    imageView = new ImageView(contextaki);
+                    // The placeholder goes onto the view while it is alive; once it is gone, onto
+                    // a new ImageView that is never attached to the screen.
+                    imageView = imageView ?? new ImageView(contextaki);
                     imageView.SetImageResource(Resource.Mipmap.placeholder);
                 }
 
@@ -70,7 +70,7 @@ namespace ValraLor.Droid
         public static async Task<Bitmap> DownloadImageAsync(string imageUrl)
         {
 
-            var httpClient = new HttpClient();
+            using var httpClient = new HttpClient();
 
             Bitmap imageBitmap = null;
 
@@ -85,7 +85,7 @@ namespace ValraLor.Droid
             }
             imageBitmap = await BitmapFactory.DecodeByteArrayAsync(bytes, 0, bytes.Length).ConfigureAwait(continueOnCapturedContext: false);
 
-            // Not reached if the request or the decode throws.
+            // If the request or the decode throws, the using declaration disposes of it.
             httpClient.Dispose();
 
             return imageBitmap;
@@ -108,9 +108,9 @@ namespace ValraLor.Droid
                     var uri = new System.Uri(string.Format(url, string.Empty));
 
                     var request = WebRequest.Create(uri);
-                    var response = request.GetResponse();
+                    using var response = request.GetResponse();
 
-                    var stream = response.GetResponseStream();
+                    using var stream = response.GetResponseStream();
                     // A stream that does not decode yields null without an exception. That still
                     // counts as success, so no retry happens.
                     bitmapImage = BitmapFactory.DecodeStream(stream);

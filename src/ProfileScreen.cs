@@ -769,8 +769,9 @@ namespace ValraLor.Droid
                 {
                     var place = PlaceAutocomplete.GetPlace(this, data);
                     OnPlaceSelected(place);
-                }else
+                }else if (data != null)
                 {
+                    // A cancel has no data and is ignored.
                     var status = PlaceAutocomplete.GetStatus(this, data);
                     OnError(status);
                 }
@@ -812,6 +813,10 @@ namespace ValraLor.Droid
                         {
                             //some message toast for success
                             Toast.MakeText(this, "Image Updated Successful", ToastLength.Long).Show();
+                        }
+                        else
+                        {
+                            Toast.MakeText(this, Resource.String.error, ToastLength.Short).Show();
                         }
                     }, TaskScheduler.FromCurrentSynchronizationContext());
                 }

@@ -41,6 +41,9 @@ namespace ValraLor.Droid
 
                     // Subscribe
                     SubscribeToTopics(token, Constants.Topics);
+
+                    // The app server needs the token to push to this device.
+                    SendRegistrationToAppServer(token).Wait();
                 }
             }
             catch (Exception e)
@@ -51,7 +54,7 @@ namespace ValraLor.Droid
 
         /// <summary>
         /// Posts the token as JSON to the push-token endpoint; the server reply is only written to
-        /// the console.
+        /// the console, and a failed post or an error reply throws.
         /// </summary>
         async Task SendRegistrationToAppServer(string token)
         {
@@ -72,7 +75,7 @@ namespace ValraLor.Droid
                     
                 ).ContinueWith((response) =>
                 {
-                    Console.WriteLine(response);
+                    Console.WriteLine(response.Result.EnsureSuccessStatusCode());
                     Console.WriteLine("Token was sent to the server!");
                 });
             }

@@ -113,14 +113,15 @@ namespace ValraLor.Droid
 				fadeOut.FillAfter = true;
 				fadeOut.Duration = 1500;
 				fadeOut.Interpolator = new Android.Views.Animations.AccelerateDecelerateInterpolator();
-				// When the fade ends the screen restarts itself with only "categories" and
-				// "caller", so store details passed in the original intent are not carried over.
+				// When the fade ends the screen restarts itself with the extras it was opened with,
+				// so the store details go back to the business profile too.
 				fadeOut.AnimationEnd += (v, ars) =>
 				{
 					connection.Alpha = 0;
 					connection.Visibility = Android.Views.ViewStates.Gone;
 
 					Intent ints = new Intent(this, typeof(SettingsScreen));
+					ints.PutExtras(Intent);
 					ints.PutExtra("categories", caria);
 					ints.PutExtra("caller", caller);
 					this.StartActivity(ints);
@@ -131,7 +132,7 @@ namespace ValraLor.Droid
 
 			receiver = new ConnectionBroadcastReceiver(connection);
 			// The receiver registered here is unregistered in OnPause, and OnResume registers a
-			// new one, so each register is paired with one unregister.
+			// new one only after that, so each register is paired with one unregister.
 			this.RegisterReceiver(receiver, new IntentFilter(Android.Net.ConnectivityManager.ConnectivityAction));
 
 			//nav
@@ -409,14 +410,18 @@ namespace ValraLor.Droid
 		protected override void OnPause()
 		{
 			UnregisterReceiver(receiver);
+			receiver = null;
 			base.OnPause();
 		}
 
 		protected override void OnResume()
 		{
 			base.OnResume();
-			receiver = new ConnectionBroadcastReceiver(connection);
-			this.RegisterReceiver(receiver, new IntentFilter(Android.Net.ConnectivityManager.ConnectivityAction));
+			if (receiver == null)
+			{
+				receiver = new ConnectionBroadcastReceiver(connection);
+				this.RegisterReceiver(receiver, new IntentFilter(Android.Net.ConnectivityManager.ConnectivityAction));
+			}
 		}
 
 		protected override void OnStop()

@@ -41,33 +41,34 @@ namespace ValraLor.Droid
              // Nothing happens when offline, and no message is shown then.
              bookmarked.Click += async (b, e) =>  {      
                 if (Utils.IsOnline(contextaki)) {
+                        // The store is taken before the awaits, so a list that changes while a
+                        // request is pending still has the tapped store changed.
+                        StoreInfo store = stores[AdapterPosition];
                         // A new executor is created on each tap and kept in the field.
                         this.executor = await AsyncExecutor.NewInstance();
-                        // AdapterPosition is read again after each await. If the list changes
-                        // while a request is pending, later reads can point at a different store.
-                        if (stores[AdapterPosition].IsFav)
+                        if (store.IsFav)
                         {
                             // When no token is saved, the fixed fallback value from GetString is
                             // sent instead. The last argument is 0 to remove the favourite and 1
                             // to add it.
-                            string error = await executor.SetStoreAsFavorite(stores[AdapterPosition].Code, prefs1.GetString("token", "grjer"), 0);
+                            string error = await executor.SetStoreAsFavorite(store.Code, prefs1.GetString("token", "grjer"), 0);
                             // Only the exact string "error" counts as failure. On failure the
                             // local flag and icon stay unchanged.
                             if (!error.Equals("error")) {
                                 // The local flag and icon change only after the server accepts the
                                 // request, so they stay in step with it.
-                                stores[AdapterPosition].SetFav(0);
-                                SetBookmarked(stores[AdapterPosition].IsFav);
+                                store.SetFav(0);
+                                SetBookmarked(store.IsFav);
                             } else
                             {
                                 Toast.MakeText(contextaki, Resource.String.set_favorite_error, ToastLength.Short).Show();
                             }
                         }
                         else {
-                            string error = await executor.SetStoreAsFavorite(stores[AdapterPosition].Code, prefs1.GetString("token", "grjer"), 1);
+                            string error = await executor.SetStoreAsFavorite(store.Code, prefs1.GetString("token", "grjer"), 1);
                             if (!error.Equals("error")) {
-                                stores[AdapterPosition].SetFav(1);
-                                SetBookmarked(stores[AdapterPosition].IsFav);
+                                store.SetFav(1);
+                                SetBookmarked(store.IsFav);
                             } else
                             {
                                 Toast.MakeText(contextaki, Resource.String.set_favorite_error, ToastLength.Short).Show();

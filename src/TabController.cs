@@ -233,8 +233,11 @@ namespace ValraLor.Droid
 
             //The dialog is initialized
             var progress = new ProgressDialog(this);
-            // Offline, nothing is loaded: the executor stays null and the prize, notification and
-            // search lists stay empty when handed to the pager.
+            // Made before the online check: a screen opened offline searches and logs out with it
+            // once the connection is back.
+            this.executor = await AsyncExecutor.NewInstance();
+            // Offline, nothing is loaded: the prize, notification and search lists stay empty when
+            // handed to the pager.
             if (Utils.IsOnline(this)) {
 
                 //This dialog is shown until the app gives the stores to the activity
@@ -264,7 +267,6 @@ namespace ValraLor.Droid
 
                 // Requests run one after another, so the dialog stays up for the sum of all five
                 // round trips.
-                this.executor = await AsyncExecutor.NewInstance();
 
                 //The different prizes info
                 string responseWon = await executor.GetGiftStats(token, 1 + "");
@@ -299,10 +301,13 @@ namespace ValraLor.Droid
                         // quotes or spaces around them. An empty history "[]" yields an empty
                         // list.
                         searches = new List<string>(lasearch.Substring(1, lasearch.Length - 2).Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries));
-                        // This registers a receiver that OnResume registers again, replacing the
-                        // field; only the latest one is unregistered in OnPause.
-                        receiver = new ConnectionBroadcastReceiver(connection);
-                        RegisterReceiver(receiver, new IntentFilter("android.net.conn.CONNECTIVITY_CHANGE"));
+                        // A receiver is registered here only when OnPause has taken away the one
+                        // OnResume registered, so one receiver at a time is registered.
+                        if (receiver == null)
+                        {
+                            receiver = new ConnectionBroadcastReceiver(connection);
+                            RegisterReceiver(receiver, new IntentFilter("android.net.conn.CONNECTIVITY_CHANGE"));
+                        }
                         foreach (JToken s in notifications)
                         {
                             NotificationInfo xs = new NotificationInfo();
@@ -566,9 +571,12 @@ namespace ValraLor.Droid
                 }
             }
 
-            // Registered again on every resume to match the unregister in OnPause.
-            receiver = new ConnectionBroadcastReceiver(connection);
-            RegisterReceiver(receiver, new IntentFilter("android.net.conn.CONNECTIVITY_CHANGE"));
+            // Registered again on a resume that follows the unregister in OnPause.
+            if (receiver == null)
+            {
+                receiver = new ConnectionBroadcastReceiver(connection);
+                RegisterReceiver(receiver, new IntentFilter("android.net.conn.CONNECTIVITY_CHANGE"));
+            }
         }
 
         /// <summary>
@@ -591,6 +599,7 @@ namespace ValraLor.Droid
                 // UnregisterReceiver throws if the receiver was never registered; if it does,
                 // base.OnPause is skipped.
                 UnregisterReceiver(this.receiver);
+                this.receiver = null;
                 base.OnPause();
             }
             catch(System.Exception ex)
@@ -871,8 +880,8 @@ namespace ValraLor.Droid
         /// <param name="data">The data.</param>
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
-            // Only the place picker result is handled here; a cancel also goes to OnError with the
-            // status read from the data.
+            // Only the place picker result is handled here; an error goes to OnError with the
+            // status read from the data, and a cancel, which has no data, is ignored.
             if (requestCode == 1000)
             {
                 if (resultCode == Result.Ok)
@@ -880,7 +889,7 @@ namespace ValraLor.Droid
                     var place = PlaceAutocomplete.GetPlace(this, data);
                     OnPlaceSelected(place);
                 }
-                else
+                else if (data != null)
                 {
                     var status = PlaceAutocomplete.GetStatus(this, data);
                     OnError(status);

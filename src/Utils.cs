@@ -149,8 +149,10 @@ namespace ValraLor.Droid
                     return gpsCompletionTask.Task;
                 }
 
-                catch (Exception)
+                catch (Exception e)
                 {
+                    // The caller's await gets the exception, for example a missing permission.
+                    gpsCompletionTask.TrySetException(e);
                     return gpsCompletionTask.Task;
                 }
 			}

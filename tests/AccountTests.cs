@@ -72,6 +72,7 @@ namespace ValraLor.Tests
             var screens = Device.Run(server, new[] { "token", "type loginEmail someone", "push Sale / Half price today", "notification" }
                 .Concat(Device.LogIn(ServerFixture.Anna, ServerFixture.AnnaPass)).Concat(new[] { "push Sale / Half price today", "notification" }).ToArray());
             Assert.Contains("gcm subscribed /topics/global token=device-token-2", screens[1]);
+            Assert.Contains("push token device-token-2", server.Output);
             Assert.Contains("notification \"Sale\" \"Half price today\"", screens[3]);
             Assert.StartsWith("== LoginScreen", screens[4]);
             Device.Line(screens[4], "loginEmail", "\"\"");

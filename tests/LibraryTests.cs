@@ -88,11 +88,15 @@ namespace ValraLor.Tests
         const string OfferWithPrizes = "1";
 
         [Fact]
-        public async Task UnreachableServer_GivesError()
+        public async Task UnreachableServer_GivesErrorUntilItIsReached()
         {
             // A second copy of the library, in its own load context, so its addresses are its own.
             string saved = Environment.GetEnvironmentVariable("VALRALOR_URLS");
-            Environment.SetEnvironmentVariable("VALRALOR_URLS", "http://127.0.0.1:1/mb.geturls.php");
+            var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            Environment.SetEnvironmentVariable("VALRALOR_URLS", "http://127.0.0.1:" + port + "/mb.geturls.php");
             try
             {
                 var copy = new AssemblyLoadContext("unreachable", true).LoadFromAssemblyPath(typeof(AsyncExecutor).Assembly.Location);
@@ -102,6 +106,12 @@ namespace ValraLor.Tests
                 object executor = made.GetType().GetProperty("Result").GetValue(made);
                 Assert.Equal("error", await (Task<string>)type.GetMethod("GetStores").Invoke(executor, new object[] { "t", Lat, Lon, CancellationToken.None }));
                 Assert.Equal("error", await (Task<string>)type.GetMethod("GetFavStores").Invoke(executor, new object[] { "t" }));
+                // Once the server answers there, the next instance loads the addresses.
+                var app = ValraLor.Server.ServerApp.Build(new[] { "--urls", "http://127.0.0.1:" + port });
+                await app.StartAsync();
+                await (Task)type.GetMethod("NewInstance").Invoke(null, null);
+                Assert.Equal("http://127.0.0.1:" + port + "/", type.GetMethod("GetServicesUrl").Invoke(executor, null));
+                await app.StopAsync();
             }
             finally { Environment.SetEnvironmentVariable("VALRALOR_URLS", saved); }
         }

@@ -58,8 +58,8 @@ namespace ValraLor.Tests
             string email = await server.NewUser();
             var s = Run(email, "pw1", "menu action_search", "type et_search pizza", "tap btn_search", "page 1",
                 "menu action_search", "item da_search_list 0", "tap btn_search",
-                "menu action_search", "tap parent_location", "place Piraeus / Akti / 37.9420 / 23.6470",
-                "type et_search books", "enter et_search", "page 1");
+                "menu action_search", "tap parent_location", "back", "tap parent_location", "place Piraeus / Akti / 37.9420 / 23.6470",
+                "type et_search books", "enter et_search", "page 1", "menu action_search", "type et_search Tea & Cake", "tap btn_search");
             Assert.Contains("da_search_list ListView", s[1]);
             // A new user's empty history "[]" shows no row.
             Assert.DoesNotContain("[0]", s[1].Substring(s[1].IndexOf("da_search_list")));
@@ -72,13 +72,19 @@ namespace ValraLor.Tests
             Device.Line(s[8], "[0] \"pizza\"");
             Assert.DoesNotContain("[1] \"pizza\"", s[8]);
             Assert.StartsWith("== device: place picker", s[9]);
-            Device.Line(s[10], "location_place TextView \"Piraeus, Akti, \"");
-            Assert.StartsWith("== TabController", s[12]);
-            Assert.DoesNotContain("dialog", s[12]);
+            // Backing out of the place picker leaves the search dialog as it was.
+            Assert.DoesNotContain("!!", string.Concat(s));
+            Device.Line(s[10], "location_place TextView", "hint=");
+            Device.Line(s[12], "location_place TextView \"Piraeus, Akti, \"");
+            Assert.StartsWith("== TabController", s[14]);
+            Assert.DoesNotContain("dialog", s[14]);
             // Distances from the picked place: the books shop there first, Book Corner 8.5 km away.
-            Device.Line(s[13], "[0] \"Piraeus Books\"", "\"0 Km\"");
-            Device.Line(s[13], "[1] \"Book Corner\"", "\"8.5 Km\"");
-            Assert.DoesNotContain("[2] \"", s[13]);
+            Device.Line(s[15], "[0] \"Piraeus Books\"", "\"0 Km\"");
+            Device.Line(s[15], "[1] \"Book Corner\"", "\"8.5 Km\"");
+            Assert.DoesNotContain("[2] \"", s[15]);
+            // The whole text is searched for and kept in the history.
+            var history = JObject.Parse(await (await AsyncExecutor.NewInstance()).GetSearchHistory(await server.Login(email, "pw1")))["history"];
+            Assert.Equal("[pizza,pizza,books,Tea & Cake]", (string)history);
         }
 
         [Fact]
@@ -184,7 +190,8 @@ namespace ValraLor.Tests
         [Fact]
         public void ConnectionBanner_RedOfflineGreenOnline_TapReopens()
         {
-            var s = Anna("page 3", "net off", "net on", "tap conn_failed1");
+            var s = Anna("page 3", "net off", "net on", "tap conn_failed1",
+                "net off", "tap conn_failed1", "net on", "menu action_search", "type et_search pizza", "tap btn_search", "page 1");
             Assert.DoesNotContain("conn_failed1", s[1]);
             Device.Line(s[2], "conn_failed1 TextView \"You are offline\" bg=#cc0000");
             Device.Line(s[3], "conn_failed1 TextView \"Back online\" bg=#009900");
@@ -192,6 +199,9 @@ namespace ValraLor.Tests
             Assert.StartsWith("== TabController", s[4]);
             Assert.Contains("viewpager ViewPager page=0", s[4]);
             Assert.DoesNotContain("conn_failed1", s[4]);
+            // Reopened offline, the screen searches once the connection is back.
+            Assert.DoesNotContain("!!", string.Concat(s));
+            Device.Line(s[11], "[0] \"Pizza Roma\"");
         }
 
         [Fact]

@@ -38,7 +38,7 @@ namespace ValraLor.Tests
                 await ex.UpdateProfileInfo(t, "Maria", "Ioannou", "6911111111", "Athinas", "3", "1992-07-15");
             }, "drawer My profile", "type profile_user_surname Zzz", "menu action_cancel",
                "type profile_user_name Eleni", "tap editDate", "date 5 3 1990", "dialog positive",
-               "tap profile_user_address", "place Home / Patision 10, Athens / 37.99 / 23.73", "menu action_ok");
+               "tap profile_user_address", "back", "tap profile_user_address", "place Home / Patision 10, Athens / 37.99 / 23.73", "menu action_ok");
             Assert.StartsWith("== ProfileScreen", s[6]);
             Device.Line(s[6], "profile_user_name", "hint=\"Maria\"");
             Device.Line(s[6], "profile_user_surname", "hint=\"Ioannou\"");
@@ -54,8 +54,12 @@ namespace ValraLor.Tests
             Assert.DoesNotContain("menu action_ok", s[8]);
             Device.Line(s[12], "editDate", "\"05-03-1990\"");
             Assert.StartsWith("== device: place picker", s[13]);
-            Device.Line(s[14], "profile_user_address", "\"Patision 10, Athens\"");
-            Assert.DoesNotContain("menu action_ok", s[15]);
+            // Backing out of the place search leaves the address as it was.
+            Assert.StartsWith("== ProfileScreen", s[14]);
+            Assert.DoesNotContain("!!", string.Concat(s));
+            Device.Line(s[14], "profile_user_address", "\"Athinas\"");
+            Device.Line(s[16], "profile_user_address", "\"Patision 10, Athens\"");
+            Assert.DoesNotContain("menu action_ok", s[17]);
             var u = await Profile(token);
             Assert.Equal(("Eleni", "Ioannou", "Patision 10, Athens", "1990-03-05"),
                 ((string)u["uname"], (string)u["usurname"], (string)u["uaddress"], (string)u["birthday"]));

@@ -26,19 +26,33 @@ namespace ValraLor
         //HttpClient 'Singleton'
         private static HttpClient client;
         private static AsyncExecutor singletonExecutor;
+        //The load of the service urls that every caller waits for
+        private static Task urlsLoad;
+        private static readonly object urlsGate = new object();
         private AsyncExecutor()
         {
-            initializeUrl = "http://www.quaneno.example/gnw/services/mb.geturls.php";
+            initializeUrl = "https://www.quaneno.example/gnw/services/mb.geturls.php";
             initializeUrl = Environment.GetEnvironmentVariable("VALRALOR_URLS") ?? initializeUrl;
         }
 
         public static async Task<AsyncExecutor> NewInstance()
         {
-            if(singletonExecutor == null)
+            Task load;
+            lock (urlsGate)
             {
-                singletonExecutor = new AsyncExecutor();
-                await InitializeDaUrls();
+                if(singletonExecutor == null)
+                {
+                    singletonExecutor = new AsyncExecutor();
+                }
+                // A caller that comes while the urls load waits for that load; a load that failed
+                // left "break" in the urls, so it is made again.
+                if (urlsLoad == null || (urlsLoad.IsCompleted && servicesUrl == "break"))
+                {
+                    urlsLoad = InitializeDaUrls();
+                }
+                load = urlsLoad;
             }
+            await load;
             return singletonExecutor;
         }
 
@@ -588,7 +602,7 @@ namespace ValraLor
                 string uri = servicesUrl + "mb.search.php/?token=" + token +
                     "&lat=" + lat.ToString(CultureInfo.GetCultureInfo("en-GB")) 
                     + "&lon=" + lon.ToString(CultureInfo.GetCultureInfo("en-GB"))
-                        + "&text=" + text;
+                        + "&text=" + Uri.EscapeDataString(text);
                 var uuri = new Uri(string.Format(uri, string.Empty));
 
                 HttpResponseMessage response = await client.GetAsync(uuri);

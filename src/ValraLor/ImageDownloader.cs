@@ -45,7 +45,7 @@ namespace ValraLor
                         executor = await AsyncExecutor.NewInstance();
 
 
-                        HttpClient httpClient = new HttpClient(new ModernHttpClient.NativeMessageHandler());
+                        using HttpClient httpClient = new HttpClient(new ModernHttpClient.NativeMessageHandler());
                         // When the ten-second limit is exceeded, HttpClient throws a cancellation
                         // exception rather than a WebException, so only the general catch handles
                         // timeouts.
@@ -107,7 +107,7 @@ namespace ValraLor
                         #region body
                         executor = await AsyncExecutor.NewInstance();
 
-                        HttpClient httpClient = new HttpClient(new ModernHttpClient.NativeMessageHandler());
+                        using HttpClient httpClient = new HttpClient(new ModernHttpClient.NativeMessageHandler());
                         httpClient.Timeout = TimeSpan.FromSeconds(10);
                         // The slash is added here, so the store base address must not end with one
                         // or the path will contain "//". Code 12 gives base + "/12/1.jpg".
@@ -158,7 +158,7 @@ namespace ValraLor
                         #region body
                         executor = await AsyncExecutor.NewInstance();
 
-                        HttpClient httpClient = new HttpClient(new ModernHttpClient.NativeMessageHandler());
+                        using HttpClient httpClient = new HttpClient(new ModernHttpClient.NativeMessageHandler());
                         httpClient.Timeout = TimeSpan.FromSeconds(10);
                         // Uses the same base address as the store picture; only the file name
                         // differs. Code 12 gives base + "/12/icon.png".
@@ -208,7 +208,7 @@ namespace ValraLor
                         #region body
                         executor = await AsyncExecutor.NewInstance();
 
-                        HttpClient httpClient = new HttpClient(new ModernHttpClient.NativeMessageHandler());
+                        using HttpClient httpClient = new HttpClient(new ModernHttpClient.NativeMessageHandler());
                         httpClient.Timeout = TimeSpan.FromSeconds(10);
                         // Code 3 gives base + "/3.png".
                         String url = executor.GetCategoryImagesUrl() + "/" + code + ".png";
@@ -257,7 +257,7 @@ namespace ValraLor
                         #region body
                         executor = await AsyncExecutor.NewInstance();
 
-                        HttpClient httpClient = new HttpClient(new ModernHttpClient.NativeMessageHandler());
+                        using HttpClient httpClient = new HttpClient(new ModernHttpClient.NativeMessageHandler());
                         httpClient.Timeout = TimeSpan.FromSeconds(10);
                         // As with promotions, no slash is added, so the user base address must end
                         // with one. Code 7 gives base + "7/1.jpg".

@@ -240,7 +240,8 @@ namespace Android.Gms.Location.Places.UI
         internal const string Action = "com.google.android.gms.location.places.ui.AUTOCOMPLETE";
 
         public static IPlace GetPlace(Context context, Intent intent) => intent?.GetParcelableExtra("place") as IPlace;
-        public static Android.Gms.Common.Apis.Statuses GetStatus(Context context, Intent intent) => new Android.Gms.Common.Apis.Statuses(intent == null ? "Canceled" : "Success");
+        // The status an error result carries; a cancel has no intent to read it from.
+        public static Android.Gms.Common.Apis.Statuses GetStatus(Context context, Intent intent) => (Android.Gms.Common.Apis.Statuses)intent.GetParcelableExtra("status");
 
         internal static Intent Answer(string name, string address, double lat, double lon)
         {

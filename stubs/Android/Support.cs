@@ -27,7 +27,7 @@ namespace Android.Support.V4.App
         internal int Slot = -1;
         bool hasOptionsMenu;
 
-        internal FragmentActivity Activity => Manager?.Host;
+        public FragmentActivity Activity => Manager?.Host;
         internal bool IsAdded => Manager != null && !Removed;
         public Context Context => Activity;
         public Android.Content.Res.Resources Resources => Activity.Resources;
@@ -276,7 +276,7 @@ namespace Android.Support.V4.Widget
         public SwipeRefreshLayout(Context context) : base(context) { }
         public bool Refreshing { get; set; }
         public event EventHandler Refresh;
-        public void SetColorSchemeColors(params int[] colors) { }
+        public void SetColorSchemeResources(params int[] colorResIds) { }
         public void SetColorScheme(params int[] colorResIds) { }
         internal void Pull() { Refreshing = true; Refresh?.Invoke(this, EventArgs.Empty); }
         internal override void Describe(List<string> s) { if (Refreshing) s.Add("refreshing"); base.Describe(s); }
