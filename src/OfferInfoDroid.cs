@@ -35,6 +35,6 @@ namespace ValraLor.Droid
         /// <summary>
         /// Sets DatesEstimated to today, the date the prize's state is judged at.
         /// </summary>
-        public void Stesearch() { datesEstimated = DateTime.Today; }
+        public void SetDatesEstimated() { datesEstimated = DateTime.Today; }
     }
 }

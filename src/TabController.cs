@@ -332,10 +332,10 @@ namespace ValraLor.Droid
                             x.Expiration = DateTime.Parse(r["g_expiration"].ToString());
                             x.Ammount = r["g_amount"].ToString();
                             x.Picked = DateTime.Parse(r["o_date"].ToString());
-                            x.Stesearch();
+                            x.SetDatesEstimated();
 
                             // A pending prize whose estimated date is after its expiration is
-                            // marked expired; Stesearch has to run first, as it sets
+                            // marked expired; SetDatesEstimated has to run first, as it sets
                             // DatesEstimated.
                             int diff = DateTime.Compare(Convert.ToDateTime(x.DatesEstimated), (x.Expiration));
 
@@ -363,7 +363,7 @@ namespace ValraLor.Droid
                             x.Expiration = DateTime.Parse(r["g_expiration"].ToString());
                             x.Ammount = r["g_amount"].ToString();
                             x.Picked = DateTime.Parse(r["o_date"].ToString());
-                            x.Stesearch();
+                            x.SetDatesEstimated();
 
                             
                             // Every denied prize is shown with the expired label, whatever its
@@ -385,7 +385,7 @@ namespace ValraLor.Droid
                             x.Expiration = DateTime.Parse(r["g_expiration"].ToString());
                             x.Ammount = r["g_amount"].ToString();
                             x.Picked = DateTime.Parse(r["o_date"].ToString());
-                            x.Stesearch();
+                            x.SetDatesEstimated();
 
 
                             string sc = executor.GetGiftsUrl();
