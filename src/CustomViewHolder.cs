@@ -41,7 +41,7 @@ namespace ValraLor.Droid
             // The campaign is raw JSON; "offer_id" must hold an integer string or int.Parse
             // throws.
             JObject jObject = JObject.Parse(campaign);
-            int campaignID = int.Parse(((JValue)jObject["offer_id"]).ToString());
+            int campaignID = int.Parse(jObject["offer_id"].ToString());
             Intent intent = new Intent(context, typeof(OfferScreen));
             intent.PutExtra("lat", store.Lat);
             intent.PutExtra("lon", store.Lon);

@@ -44,7 +44,7 @@ namespace ValraLor.Droid
 
             // Only from SDK 22 upward; SDK 21 itself is excluded because the test is strictly
             // greater.
-            if ((int)Android.OS.Build.VERSION.SdkInt > 21)
+            if (Android.OS.Build.VERSION.SdkInt > BuildVersionCodes.Lollipop)
             {
                 window.ClearFlags(WindowManagerFlags.TranslucentStatus);
                 window.AddFlags(WindowManagerFlags.DrawsSystemBarBackgrounds);
@@ -125,7 +125,7 @@ namespace ValraLor.Droid
 
                         // "rs" is 1 on success; -12 gets the same e-mail message as an empty
                         // field; any other value shows a generic registration error.
-                        if (((JValue)resultObject["rs"]).ToString().Equals("1"))
+                        if (resultObject["rs"].ToString().Equals("1"))
                         {
 
                             var alert = new Android.Support.V7.App.AlertDialog.Builder(this);
@@ -135,7 +135,7 @@ namespace ValraLor.Droid
                             alert.SetPositiveButton("OK", OnAlertOk);
                             alert.Show();                            
                         }
-                        else if (((JValue)resultObject["rs"]).ToString().Equals("-12"))
+                        else if (resultObject["rs"].ToString().Equals("-12"))
                         {
                             Toast.MakeText(this, Resource.String.email, ToastLength.Short).Show();
                         }

@@ -91,7 +91,7 @@ namespace ValraLor.Droid
 			// null views.
 			GetData();
 
-			if ((int)Android.OS.Build.VERSION.SdkInt >= (int)BuildVersionCodes.IceCreamSandwich)
+			if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.IceCreamSandwich)
 			{
 				refresher.SetColorSchemeResources(Android.Resource.Color.HoloBlueDark,
 					Android.Resource.Color.HoloPurple,
@@ -281,7 +281,7 @@ namespace ValraLor.Droid
 			var p = (2 * m.WidthPixels) / 130;
 			// Each call adds another decoration, so every refresh or view rebuild stacks more
 			// spacing onto the grid.
-			grid.AddItemDecoration(new ColumnSpacing(p) as RecyclerView.ItemDecoration);
+			grid.AddItemDecoration(new ColumnSpacing(p));
 			grid.SetAdapter(gridAdapter);
 		}
 

@@ -376,7 +376,7 @@ namespace ValraLor.Droid
             {
 
                 StoreInfo storaki = storeList[i];
-                LatLng daStorePosition = new LatLng((double)prefs1.GetFloat("lat", 0), (double)prefs1.GetFloat("lon", 0));
+                LatLng daStorePosition = new LatLng(prefs1.GetFloat("lat", 0), prefs1.GetFloat("lon", 0));
 
                 // The "me" marker is added on every pass of the loop, so one stacked copy per
                 // store is drawn at the saved position.
@@ -440,7 +440,7 @@ namespace ValraLor.Droid
             // above.
             if (prefs1.GetInt("currentloc", 0) == 1)
             {
-                LatLng position = new LatLng((double)lat, (double)lon);
+                LatLng position = new LatLng(lat, lon);
                 myMap.MoveCamera(CameraUpdateFactory.NewLatLngZoom(position, 16.0f));
                 myMap.AddMarker(new MarkerOptions().SetPosition(position).SetTitle("me"));
             }

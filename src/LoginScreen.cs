@@ -102,7 +102,7 @@ namespace ValraLor.Droid
                 return;
             }
             JObject j = JObject.Parse(result);
-            if (!((JValue)j["rs"]).ToString().Equals("1"))
+            if (!j["rs"].ToString().Equals("1"))
             {
                 Toast.MakeText(this, Resource.String.wrong_login, ToastLength.Short).Show();
                 return;
@@ -143,7 +143,7 @@ namespace ValraLor.Droid
                 Toast.MakeText(this, Resource.String.error, ToastLength.Short).Show();
                 return;
             }
-            string rs = ((JValue)JObject.Parse(result)["rs"]).ToString();
+            string rs = JObject.Parse(result)["rs"].ToString();
             if (rs.Equals("1"))
             {
                 Toast.MakeText(this, Resource.String.registered, ToastLength.Short).Show();

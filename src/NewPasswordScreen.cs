@@ -45,7 +45,7 @@ namespace ValraLor.Droid
                 {
                     Toast.MakeText(this, Resource.String.error, ToastLength.Short).Show();
                 }
-                else if (((JValue)JObject.Parse(result)["rs"]).ToString().Equals("1"))
+                else if (JObject.Parse(result)["rs"].ToString().Equals("1"))
                 {
                     Toast.MakeText(this, Resource.String.password_changed, ToastLength.Short).Show();
                     OnBackPressed();

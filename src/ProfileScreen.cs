@@ -78,7 +78,7 @@ namespace ValraLor.Droid
 
             // Only API 22 and above get the coloured status bar. The translucent flag is cleared
             // first so that the colour set next is drawn.
-            if ((int)Android.OS.Build.VERSION.SdkInt > 21)
+            if (Android.OS.Build.VERSION.SdkInt > BuildVersionCodes.Lollipop)
             {
                 var window = this.Window;
 

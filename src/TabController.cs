@@ -159,7 +159,7 @@ namespace ValraLor.Droid
             base.OnCreate(bundle); //Create the OnCreate function
 
             // Status bar colouring exists only from API 21 on; older versions skip it.
-            if ((int)Build.VERSION.SdkInt >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             { //If API version is 21 or higher we change the color of the status bar
                 Window.ClearFlags(WindowManagerFlags.TranslucentStatus);
                 Window.AddFlags(WindowManagerFlags.DrawsSystemBarBackgrounds);
@@ -177,8 +177,8 @@ namespace ValraLor.Droid
             // Coordinates fall back to the last ones saved in preferences, which are stored as
             // float, so the fallback carries only float precision; with nothing saved both become
             // 0.
-            lat = Intent.GetDoubleExtra("lat", (double)prefs1.GetFloat("lat", 0));
-            lon = Intent.GetDoubleExtra("lon", (double)prefs1.GetFloat("lon", 0));
+            lat = Intent.GetDoubleExtra("lat", prefs1.GetFloat("lat", 0));
+            lon = Intent.GetDoubleExtra("lon", prefs1.GetFloat("lon", 0));
 
             // The layout must be set before any FindViewById call that follows.
             SetContentView(Resource.Layout.TabbedView); //Set the layout
@@ -337,7 +337,7 @@ namespace ValraLor.Droid
                             // A pending prize whose estimated date is after its expiration is
                             // marked expired; SetDatesEstimated has to run first, as it sets
                             // DatesEstimated.
-                            int diff = DateTime.Compare(Convert.ToDateTime(x.DatesEstimated), (x.Expiration));
+                            int diff = DateTime.Compare(x.DatesEstimated, x.Expiration);
 
                             if (diff > 0)
                             {
@@ -667,7 +667,7 @@ namespace ValraLor.Droid
                     window.SetGravity(GravityFlags.Center);
                     window.SetSoftInputMode(SoftInput.AdjustResize); //Resizes the dialog when the keyboard is shown
 
-                    if ((int)Build.VERSION.SdkInt >= 21)
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                     { //If API version is 21 or higher we change the color of the status bar too
                         window.ClearFlags(WindowManagerFlags.TranslucentStatus);
                         window.AddFlags(WindowManagerFlags.DrawsSystemBarBackgrounds);
