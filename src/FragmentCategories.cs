@@ -121,7 +121,6 @@ namespace ValraLor.Droid
 
 			   lat = location.Latitude;
 			   lon = location.Longitude;
-			   string error = string.Empty;
 
 			   var storesIntent = new Intent(activity, typeof(TabController));
 			   List<int> pickedCategories = new List<int>();
@@ -155,8 +154,7 @@ namespace ValraLor.Droid
 				   if (moveForward == true)
 				   {
 
-					   error = j["stores_list"].ToString();
-					   storesIntent.PutExtra("stores", error);
+					   storesIntent.PutExtra("stores", j["stores_list"].ToString());
 					   storesIntent.PutExtra("categories", categsToBePassed);
 					   StartActivity(storesIntent);
 

@@ -110,8 +110,7 @@ namespace ValraLor.Droid
 		// pdate is expected as "yyyy-MM-dd time"; the date part is reversed to day-first, e.g.
 		// "2020-03-15 10:00" becomes "15-03-2020".
 		var pdate = noti["pdate"].ToString().Split(' ');
-		var pdateFirst = pdate[0];
-		var pdataBreak =  pdateFirst.Split('-');
+		var pdataBreak =  pdate[0].Split('-');
 		not.Date = pdataBreak[2] + "-" + pdataBreak[1] + "-" + pdataBreak[0];
 		not.StoreName = noti["store_name"].ToString();
 		not.Id = int.Parse(noti["id"].ToString());

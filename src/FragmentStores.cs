@@ -76,8 +76,7 @@ namespace ValraLor.Droid
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            // Placeholder only; both branches below replace it with an inflated layout.
-            View view = new View(context);
+            View view;
 
             HasOptionsMenu = true;
 
@@ -290,8 +289,7 @@ namespace ValraLor.Droid
                         List<StoreInfo> fresh = new List<StoreInfo>();
                         await Task.Run(() =>
                         {
-                            string getStores = (jObjectResp["stores"]).ToString();
-                            JArray array2 = JArray.Parse(getStores);
+                            JArray array2 = JArray.Parse(jObjectResp["stores"].ToString());
                             JArray categories = JArray.Parse(caria);
 
                             foreach (var o in array2)

@@ -805,8 +805,7 @@ namespace ValraLor.Droid
                         myWebClient.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
                         var file = GetPathToImage(uri);
                         byte[] responseArray = myWebClient.UploadFile(executor.GetServicesUrl() + "mb.updateprofileimage.php/?token=" + prefs1.GetString("token", "dsgahasd") , "POST", file);
-                        string abc = System.Text.Encoding.UTF8.GetString(responseArray, 0, responseArray.Length);
-                        System.Console.WriteLine(abc);
+                        System.Console.WriteLine(System.Text.Encoding.UTF8.GetString(responseArray, 0, responseArray.Length));
                     }
                     }).ContinueWith((task) => {
                         if (task.Status == TaskStatus.RanToCompletion && !task.IsFaulted)

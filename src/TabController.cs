@@ -347,10 +347,9 @@ namespace ValraLor.Droid
                             }
 
 
-                            string sc = executor.GetGiftsUrl();
                             // Prize images are addressed as the gifts base URL plus the reward id
                             // and a trailing slash.
-                            x.ImageURL = sc + r["rew_id"].ToString() + "/";
+                            x.ImageURL = executor.GetGiftsUrl() + r["rew_id"].ToString() + "/";
 
                             prizesPending.Add(x);
                         }
@@ -371,8 +370,7 @@ namespace ValraLor.Droid
                             x.StateString = Resources.GetString(Resource.String.expired);
                             
 
-                            string sc = executor.GetGiftsUrl();
-                            x.ImageURL = sc + r["rew_id"].ToString() + "/";
+                            x.ImageURL = executor.GetGiftsUrl() + r["rew_id"].ToString() + "/";
 
                             prizesDenied.Add(x);
                         }
@@ -388,8 +386,7 @@ namespace ValraLor.Droid
                             x.SetDatesEstimated();
 
 
-                            string sc = executor.GetGiftsUrl();
-                            x.ImageURL = sc + r["rew_id"].ToString() + "/";
+                            x.ImageURL = executor.GetGiftsUrl() + r["rew_id"].ToString() + "/";
 
                             prizesWon.Add(x);
                         }
@@ -755,8 +752,7 @@ namespace ValraLor.Droid
                     HashSet<string> hSet = new HashSet<string>();
                     for (int j = 0; j < searches.Count; j++)
                     {
-                        string s = searches[j];
-                        hSet.Add(s);
+                        hSet.Add(searches[j]);
                     }
                     searches.Clear();
                     searches.AddRange(hSet);
