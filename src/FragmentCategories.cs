@@ -112,10 +112,10 @@ namespace ValraLor.Droid
 			// with it.
 			confirm.Click += async (b, e) =>
 		   {
-			   var ne = new ProgressDialog(activity);
-			   ne.SetMessage(Resources.GetString(Resource.String.waitagain));
-			   ne.SetCancelable(false);
-			   ne.Show();
+			   var progress = new ProgressDialog(activity);
+			   progress.SetMessage(Resources.GetString(Resource.String.waitagain));
+			   progress.SetCancelable(false);
+			   progress.Show();
 			   var locationListener = LocationListener.NewInstance(prefs1);
 			   location = await Utils.GetLocation(activity, prefs1, locationListener);
 
@@ -167,7 +167,7 @@ namespace ValraLor.Droid
 			   }
 			   // The dialog is only dismissed here, so an exception anywhere above leaves the
 			   // non-cancelable dialog on screen.
-			   ne.Dismiss();
+			   progress.Dismiss();
 
 		   };
 

@@ -89,13 +89,13 @@ namespace ValraLor.Droid
 				{
 					JObject j = JObject.Parse(s);
 					// The response holds the notifications as a JSON array under "rdata".
-					JArray notisSkatofasistas = JArray.Parse(j["rdata"].ToString());
+					JArray notifications = JArray.Parse(j["rdata"].ToString());
 					List<NotificationInfo> fresh = new List<NotificationInfo>();
 					await  Task.Run(() =>
 {
 	// The notifications are read on a worker thread into a list of their own; the shared list
 	// the adapter reads is refilled on the UI thread, right before NotifyDataSetChanged.
-	foreach (JToken noti in notisSkatofasistas)
+	foreach (JToken noti in notifications)
 	{
 		NotificationInfo not = new NotificationInfo();
 		// has_read is numeric; only 1 means read, any other number means unread.

@@ -411,21 +411,21 @@ namespace ValraLor.Droid
 
 
                // A "me" marker title has no number, so its info window opens no store.
-               string[] aktonia3 = args.Marker.Title.Split('.');
+               string[] titleParts = args.Marker.Title.Split('.');
                int number;
-               if (!int.TryParse(aktonia3[0], out number)) return;
+               if (!int.TryParse(titleParts[0], out number)) return;
                Intent intent = new Intent(context, typeof(BusinessProfileScreen));
-               intent.PutExtra("lat", storeList[int.Parse(aktonia3[0]) - 1].Lat);
-               intent.PutExtra("lon", storeList[int.Parse(aktonia3[0]) - 1].Lon);
-               intent.PutExtra("name", storeList[int.Parse(aktonia3[0]) - 1].Name);
-               intent.PutExtra("distance", storeList[int.Parse(aktonia3[0]) - 1].KmString);
-               intent.PutExtra("address", storeList[int.Parse(aktonia3[0]) - 1].Address);
-               intent.PutExtra("ssid", storeList[int.Parse(aktonia3[0]) - 1].Ssid);
-               intent.PutExtra("image", storeList[int.Parse(aktonia3[0]) - 1].ImageURL);
-               intent.PutExtra("code", storeList[int.Parse(aktonia3[0]) - 1].Code);
-               intent.PutExtra("isOpen", storeList[int.Parse(aktonia3[0]) - 1].IsOpen);
-               intent.PutExtra("isFav", storeList[int.Parse(aktonia3[0]) - 1].IsFav);
-               intent.PutExtra("category", storeList[int.Parse(aktonia3[0]) - 1].Category);
+               intent.PutExtra("lat", storeList[int.Parse(titleParts[0]) - 1].Lat);
+               intent.PutExtra("lon", storeList[int.Parse(titleParts[0]) - 1].Lon);
+               intent.PutExtra("name", storeList[int.Parse(titleParts[0]) - 1].Name);
+               intent.PutExtra("distance", storeList[int.Parse(titleParts[0]) - 1].KmString);
+               intent.PutExtra("address", storeList[int.Parse(titleParts[0]) - 1].Address);
+               intent.PutExtra("ssid", storeList[int.Parse(titleParts[0]) - 1].Ssid);
+               intent.PutExtra("image", storeList[int.Parse(titleParts[0]) - 1].ImageURL);
+               intent.PutExtra("code", storeList[int.Parse(titleParts[0]) - 1].Code);
+               intent.PutExtra("isOpen", storeList[int.Parse(titleParts[0]) - 1].IsOpen);
+               intent.PutExtra("isFav", storeList[int.Parse(titleParts[0]) - 1].IsFav);
+               intent.PutExtra("category", storeList[int.Parse(titleParts[0]) - 1].Category);
                intent.PutExtra("categories", caria);
 
                context.StartActivity(intent);
@@ -447,13 +447,13 @@ namespace ValraLor.Droid
 
         void HandleMarkerClick(object sender, GoogleMap.MarkerClickEventArgs e)
         {
-            string[] aktonia4 = e.Marker.Title.Split('.');
+            string[] titleParts = e.Marker.Title.Split('.');
 
             myMap.MoveCamera(CameraUpdateFactory.NewLatLng(e.Marker.Position));
             // The adapter is swapped on every click so the info window describes the store tapped;
             // the "me" marker, whose title has no number, gets the map's own info window.
             int number;
-            myMap.SetInfoWindowAdapter(int.TryParse(aktonia4[0], out number) ? new MyInfoWindowAdapter(context, storeList[number - 1]) : null);
+            myMap.SetInfoWindowAdapter(int.TryParse(titleParts[0], out number) ? new MyInfoWindowAdapter(context, storeList[number - 1]) : null);
             e.Marker.ShowInfoWindow();
 
         }

@@ -143,8 +143,8 @@ namespace ValraLor.Droid
 			{
 				// Menu items are matched by their displayed title against localized strings, so
 				// titles and string resources must stay identical in every language.
-				string dd = e.MenuItem.TitleFormatted.ToString();
-				if (dd.Equals(Resources.GetString(Resource.String.hiw)))
+				string title = e.MenuItem.TitleFormatted.ToString();
+				if (title.Equals(Resources.GetString(Resource.String.hiw)))
 				{
 					Intent lp = new Intent(this, typeof(TabController));
 					lp.PutExtra("selectedTab", 0);
@@ -153,7 +153,7 @@ namespace ValraLor.Droid
 					this.Finish();
 
 				}
-				else if (dd.Equals(Resources.GetString(Resource.String.popeye)))
+				else if (title.Equals(Resources.GetString(Resource.String.popeye)))
 				{
 					Intent lp = new Intent(this, typeof(TabController));
 					lp.PutExtra("selectedTab", 1);
@@ -161,7 +161,7 @@ namespace ValraLor.Droid
 					this.StartActivity(lp);
 					this.Finish();
 				}
-				else if (dd.Equals(Resources.GetString(Resource.String.rewards)))
+				else if (title.Equals(Resources.GetString(Resource.String.rewards)))
 				{
 					Intent lp = new Intent(this, typeof(TabController));
 					lp.PutExtra("selectedTab", 2);
@@ -169,7 +169,7 @@ namespace ValraLor.Droid
 					this.StartActivity(lp);
 					this.Finish();
 				}
-				else if (dd.Equals(Resources.GetString(Resource.String.najir)))
+				else if (title.Equals(Resources.GetString(Resource.String.najir)))
 				{
 					Intent lp = new Intent(this, typeof(TabController));
 					lp.PutExtra("selectedTab", 3);
@@ -177,7 +177,7 @@ namespace ValraLor.Droid
 					this.StartActivity(lp);
 					this.Finish();
 				}
-				else if (dd.Equals(Resources.GetString(Resource.String.my_profile)))
+				else if (title.Equals(Resources.GetString(Resource.String.my_profile)))
 				{
 					Intent lp = new Intent(this, typeof(ProfileScreen));
 					lp.PutExtra("categories", caria);
@@ -185,31 +185,31 @@ namespace ValraLor.Droid
 					this.StartActivity(lp);
 					this.Finish();
 				}
-				else if (dd.Equals(Resources.GetString(Resource.String.settings)))
+				else if (title.Equals(Resources.GetString(Resource.String.settings)))
 				{
 					InvalidateOptionsMenu();
 					dLayout.CloseDrawers();
 				}
-				else if(dd.Equals(Resources.GetString(Resource.String.walkthrough))){
+				else if(title.Equals(Resources.GetString(Resource.String.walkthrough))){
 					// Setting "tutorial" to true before opening the walkthrough lets it run again
 					// from the settings screen.
 					ISharedPreferencesEditor edit = prefs1.Edit();
 				      edit.PutBoolean("tutorial", true);
 				      edit.Apply();
-					Intent search = new Intent(this, typeof(WalkthroughScreen));
-			        search.PutExtra("categories", caria);
-					search.PutExtra("caller", "SettingsScreen");
-					this.StartActivity(search);
+					Intent walkthrough = new Intent(this, typeof(WalkthroughScreen));
+			        walkthrough.PutExtra("categories", caria);
+					walkthrough.PutExtra("caller", "SettingsScreen");
+					this.StartActivity(walkthrough);
 					this.Finish();
 				}else
 				{
 					// Any title not matched above is treated as logout.
 					Console.WriteLine(Resources.GetString(Resource.String.my_profile));
 					//progress dialog to be shown on the screen.
-					ProgressDialog mainkat = new ProgressDialog(this);
-					mainkat.SetMessage(Resources.GetString(Resource.String.loading));
-					mainkat.SetCancelable(false);
-					mainkat.Show();
+					ProgressDialog progress = new ProgressDialog(this);
+					progress.SetMessage(Resources.GetString(Resource.String.loading));
+					progress.SetCancelable(false);
+					progress.Show();
 
 					//calling the logout method and pass the user token through parameters.
 					string result = await executor.LogoutUser(prefs1.GetString("token", "dfgsdg"));
@@ -234,7 +234,7 @@ namespace ValraLor.Droid
 					}
 
 					// The dialog is dismissed after both the success and error paths.
-					mainkat.Dismiss();
+					progress.Dismiss();
 				}
 
 			};
@@ -291,10 +291,10 @@ namespace ValraLor.Droid
 			if (Utils.IsOnline(this))
 			{
 				//initialiser of our progress dialog
-				ProgressDialog walka = new ProgressDialog(this);
-				walka.SetMessage(this.Resources.GetString(Resource.String.loading));
-				walka.SetCancelable(false);
-				walka.Show();
+				ProgressDialog progress = new ProgressDialog(this);
+				progress.SetMessage(this.Resources.GetString(Resource.String.loading));
+				progress.SetCancelable(false);
+				progress.Show();
 				//we call the range method and pass the token as parameter
 				string result = await executor.GetRange(prefs1.GetString("token", "fdgserg"));
 				//check the result if its different from the "error" it stores the range otherwise it shows an error message on the ui to the user.
@@ -314,7 +314,7 @@ namespace ValraLor.Droid
 					Toast.MakeText(this, Resource.String.rangeOnlineErr, Android.Widget.ToastLength.Short).Show();
 				}
 
-				walka.Dismiss();
+				progress.Dismiss();
 			}
 
 			// This runs after the awaited range request, so the seekbar and label start from the

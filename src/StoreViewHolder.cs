@@ -51,10 +51,10 @@ namespace ValraLor.Droid
                             // When no token is saved, the fixed fallback value from GetString is
                             // sent instead. The last argument is 0 to remove the favourite and 1
                             // to add it.
-                            string error = await executor.SetStoreAsFavorite(store.Code, prefs1.GetString("token", "grjer"), 0);
+                            string response = await executor.SetStoreAsFavorite(store.Code, prefs1.GetString("token", "grjer"), 0);
                             // Only the exact string "error" counts as failure. On failure the
                             // local flag and icon stay unchanged.
-                            if (!error.Equals("error")) {
+                            if (!response.Equals("error")) {
                                 // The local flag and icon change only after the server accepts the
                                 // request, so they stay in step with it.
                                 store.SetFav(0);
@@ -65,8 +65,8 @@ namespace ValraLor.Droid
                             }
                         }
                         else {
-                            string error = await executor.SetStoreAsFavorite(store.Code, prefs1.GetString("token", "grjer"), 1);
-                            if (!error.Equals("error")) {
+                            string response = await executor.SetStoreAsFavorite(store.Code, prefs1.GetString("token", "grjer"), 1);
+                            if (!response.Equals("error")) {
                                 store.SetFav(1);
                                 SetBookmarked(store.IsFav);
                             } else
