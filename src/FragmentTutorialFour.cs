@@ -98,8 +98,6 @@ namespace ValraLor.Droid
                     }
                     else
                     {
-                        // Unlike the map marker path, this also passes isOpen and isFav to the
-                        // profile.
                         Intent intent2 = new Intent(context, typeof(BusinessProfileScreen));
 
                         intent2.PutExtra("categories", cats);

@@ -304,7 +304,7 @@ namespace ValraLor.Droid
 					JObject json = JObject.Parse(result);
 					var prefs = prefs1.Edit();
 					// The server's "range" value is parsed as an int and overwrites the saved
-					// range; line 304 then reads it back, so the seekbar shows the server value
+					// range; the seekbar below then reads it back, so it shows the server value
 					// when the call succeeds and the last saved value, or 5, otherwise.
 					prefs.PutInt("range", int.Parse(json["range"].ToString()));
 					prefs.Apply();
